@@ -2,12 +2,14 @@
 // classes and interfaces, BLContext, and the user-profile BL.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Web;
 using FendaVan.WebPluginFramework;
 using FendaVan.WPFFrameworks;
+using Forks.EnterpriseServices.DataForm;
 using Forks.EnterpriseServices.DomainObjects2;
 using Forks.EnterpriseServices.DomainObjects2.DQuery;
 
@@ -157,13 +159,26 @@ namespace FendaVan.WPFFrameworks
         public void Insert(T dmo)
         {
             beforeInsert(dmo);
+            Validate(dmo);
             doInsert(dmo);
         }
 
         public void Update(T dmo)
         {
             beforeUpdate(dmo);
+            Validate(dmo);
             doUpdate(dmo);
+        }
+
+        /// <summary>A [DFNotEmpty] property that is null or empty stops the save with its LogicName.</summary>
+        static void Validate(T dmo)
+        {
+            foreach (var p in typeof(T).GetProperties().Where(p => p.IsDefined(typeof(DFNotEmptyAttribute), true)))
+            {
+                var v = p.GetValue(dmo);
+                if (v == null || (v is string s && s.Trim().Length == 0))
+                    throw new Exception(new DFInfo(typeof(T)).Fields[p.Name].LogicName + "不能为空");
+            }
         }
 
         public void Delete(T dmo)

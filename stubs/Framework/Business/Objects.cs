@@ -5,6 +5,7 @@ using System.Linq;
 using FendaVan.WPFFrameworks;
 using FendaVan.WPFFrameworks.Utils;
 using Forks.EnterpriseServices;
+using Forks.EnterpriseServices.DataForm;
 using Forks.EnterpriseServices.DomainObjects2;
 using Forks.EnterpriseServices.DomainObjects2.DQuery;
 
@@ -72,6 +73,7 @@ namespace FendaVan.WPFFrameworks
     public class BaseInfo : Entity
     {
         [LogicName("名称")]
+        [DFNotEmpty]
         public string Name { get; set; }
         [LogicName("启用")]
         public bool Available { get; set; } = true;
@@ -104,6 +106,15 @@ namespace FendaVan.WPFFrameworks
     {
         public long UserID { get; set; }
         public string SheetFolderRoles { get; set; }
+    }
+
+    /// <summary>An input remembered for its kind (e.g. 问答关键字), offered again by memo inputs.</summary>
+    [Serializable]
+    [BOClass]
+    public class Frameworks_MemoInput : Entity
+    {
+        public string Kind { get; set; }
+        public string Text { get; set; }
     }
 
     public static class NameValueTemplate

@@ -183,3 +183,26 @@ namespace Forks.EnterpriseServices.DomainObjects2
         }
     }
 }
+
+namespace FendaVan.WPFFrameworks
+{
+    public static class AuthorizeUtil
+    {
+        /// <summary>Keeps the rows whose organization is empty, or is the signed-in user's own or one under it.</summary>
+        public static void AddOrganizationAuthorising(DQueryDom query, string organizationProperty)
+        {
+            var allowed = new List<IDQExpression> { DQCondition.EQ(organizationProperty, null) };
+            var user = BLContext.User;
+            if (user?.Organization_ID != null)
+                using (var s = (DmoSession)Dmo.NewSession())
+                {
+                    var own = (Organization)s.Load(typeof(Organization), user.Organization_ID.Value);
+                    var q = new DQueryDom(new JoinAlias(typeof(Organization)));
+                    q.Columns.Add(DQSelectColumn.Field("ID"));
+                    q.Where.Conditions.Add(DQCondition.Like("TreePath", own.TreePath + "%"));
+                    allowed.AddRange(s.Rows(q, new List<Type>()).Select(r => DQCondition.EQ(organizationProperty, r[0])));
+                }
+            query.Where.Conditions.Add(DQCondition.Or(allowed.ToArray()));
+        }
+    }
+}

@@ -150,5 +150,5 @@ namespace FendaVan.WebPluginFramework.Install
 namespace Forks.Utils
 {
     /// <summary>Marks the namespace, which the pages import.</summary>
-    public static class UtilsNamespace { }
+    internal static class NamespaceMarker { }
 }
