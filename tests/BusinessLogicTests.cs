@@ -132,6 +132,34 @@ namespace Tests
             Assert.Null(loaded.CheckDate);
         }
 
+        [Fact]
+        public void OrganizationRightsKeepNoneOwnAndLowerOrganizations()
+        {
+            var bl = BIFactory.Create<IBulletinBL>();
+            foreach (var org in new long?[] { null, 1, 2 })
+                bl.Insert(new Bulletin { Subject = "org" + org, Content = "c", Organization_ID = org });
+            string Seen(string user)
+            {
+                BLContext.User = User(user);
+                var dom = new DQueryDom(new JoinAlias(typeof(Bulletin)));
+                dom.Columns.Add(DQSelectColumn.Field("Subject"));
+                dom.OrderBy.Expressions.Add(DQOrderByExpression.Create("ID"));
+                AuthorizeUtil.AddOrganizationAuthorising(dom, "Organization_ID");
+                using (var s = Dmo.NewSession())
+                using (var r = s.ExecuteReader(dom))
+                {
+                    var seen = new List<string>();
+                    while (r.Read())
+                        seen.Add((string)r[0]);
+                    return string.Join(",", seen);
+                }
+            }
+            Assert.Equal("org,org1,org2", Seen("admin"));
+            Assert.Equal("org,org2", Seen("user"));
+            Sql("UPDATE WpfUser SET Organization_ID = NULL WHERE Name = 'user'");
+            Assert.Equal("org", Seen("user"));
+        }
+
         static void WaitFor(Func<bool> done)
         {
             for (int i = 0; i < 200 && !done(); i++)

@@ -39,7 +39,7 @@ namespace FendaVan.WebControls2
         internal override void Fill(DFBrowseGrid grid, DFDataRow row, TableCell cell, int rowIndex)
         {
             var text = HttpUtility.HtmlEncode(DFContainer.Format(row[Property]));
-            bool link = grid.DetailPage != null && grid.Columns.OfType<DFBrowseGridColumn>().First() == this;
+            bool link = grid.DetailPage != null && grid.LinkColumn == this;
             cell.Text = link ? "<a href='" + HttpUtility.HtmlAttributeEncode(grid.DetailPage + "?ID=" + row["ID"]) + "'>" + (text.Length > 0 ? text : "(" + row["ID"] + ")") + "</a>" : text;
         }
     }
@@ -139,6 +139,8 @@ namespace FendaVan.WebControls2
 
         public DFGridData CurrentData { get { return new DFGridData(Data); } }
 
+        internal DFBrowseGridColumn LinkColumn;
+
         public override void DataBind()
         {
             if (Query != null)
@@ -184,6 +186,7 @@ namespace FendaVan.WebControls2
             var columns = Columns.SelectMany(c => c is DFBrowseGridAutoColumn
                 ? data.Columns.Where(n => n != "ID").Select(n => (DFBrowseGridColumnBase)new DFBrowseGridColumn(n))
                 : new[] { c }).ToList();
+            LinkColumn = columns.OfType<DFBrowseGridColumn>().FirstOrDefault();
             var table = new Table { CssClass = "grid", Width = Unit.Percentage(100) };
             var head = new TableHeaderRow();
             foreach (var c in columns)
