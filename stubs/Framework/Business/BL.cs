@@ -261,6 +261,16 @@ namespace FendaVan.WPFFrameworks
 
     public class BillBL<T> : EntityBL<T>, IBillBL<T> where T : Bill, new()
     {
+        protected override List<string> MinDmoProperties
+        {
+            get
+            {
+                var r = base.MinDmoProperties;
+                r.Add("BillState");
+                return r;
+            }
+        }
+
         protected override void beforeInsert(T dmo)
         {
             base.beforeInsert(dmo);

@@ -197,8 +197,6 @@ namespace FendaVan.WebControls2
     /// <summary>A date typed as yyyy-MM-dd; with DefaultTime Max its value is the end of that day.</summary>
     public class DateInput : TextBox
     {
-        public DateInput() { Attributes["type"] = "date"; }
-
         public DateInputDefaultTime DefaultTime { get; set; }
 
         public DateTime? Value

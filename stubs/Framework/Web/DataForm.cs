@@ -154,7 +154,7 @@ namespace FendaVan.WebControls2
         internal static string Format(object v)
         {
             if (v is DateTime d)
-                return d.TimeOfDay == TimeSpan.Zero ? d.ToString("yyyy-MM-dd") : d.ToString("yyyy-MM-dd HH:mm:ss");
+                return d == DateTime.MinValue ? "" : d.TimeOfDay == TimeSpan.Zero ? d.ToString("yyyy-MM-dd") : d.ToString("yyyy-MM-dd HH:mm:ss");
             if (v is bool b)
                 return b ? "是" : "否";
             return Convert.ToString(v, CultureInfo.InvariantCulture) ?? "";

@@ -416,7 +416,7 @@ namespace FendaVan.Web.Pages
             form.Controls.Add(vPanel);
             var head = vPanel.Add(new HLayoutPanel());
             head.Add(new LiteralControl(mDFInfo.LogicName + "号:"));
-            head.Add(dFContainer.Add(new DFValueLabel(), "ID"));
+            head.Add(new Label { Text = IsNew ? "" : DmoID.ToString() });
             head.Add(dFContainer.CreateLabelFor("BillState"));
             head.Add(dFContainer.Add(new DFValueLabel(), "BillState"));
             BuildBillBody(vPanel);
