@@ -68,7 +68,7 @@ namespace Tests
             Assert.Equal(new[] { "B-sub" }, Subjects(mAdmin.Post(list, "查询", (list.NameAfter("标题"), "B-s"))));
             Assert.Equal(new[] { "B-sub" }, Subjects(mAdmin.Post(list, "查询", (list.NameAfter("ID"), sub.ToString()))));
             Assert.DoesNotContain("B-top", Subjects(mAdmin.Post(list, "查询", (list.NameAfter("单据状态"), "1"))));
-            Assert.Contains("B-none", Subjects(mAdmin.Post(list, "查询", (list.NameAfter("创建人"), "adm"))));
+            Assert.Contains("B-none", Subjects(mAdmin.Post(list, "查询", (list.NameAfter("发布人"), "adm"))));
             Assert.Empty(Subjects(mAdmin.Post(list, "查询", (list.NameAfter("审核人"), "user"))));
 
             var seen = Subjects(mSite.SignIn("user").Get("Bulletin_/BulletinList.aspx"));
@@ -84,7 +84,7 @@ namespace Tests
             var view = mSite.SignIn("user").Get("Bulletin_/BulletinView.aspx?ID=" + id);
             Assert.Contains("<h1 class='pagetitle'>公告:B-view</h1>", view.Html);
             Assert.Contains("name=\"hiddenContent\" id=\"hiddenContent\" value=\"&lt;p>B-view&lt;/p>\"", view.Html);
-            Assert.Matches(@"创建人\s+admin\s+创建日期\s+\d{4}-\d\d-\d\d [\d:]+\s+审核日期\s+\d{4}", view.Text);
+            Assert.Matches(@"发布人\s+admin\s+创建日期\s+\d{4}-\d\d-\d\d [\d:]+\s+审核日期\s+\d{4}", view.Text);
         }
 
         [Fact]

@@ -14,15 +14,20 @@ using Mono.Data.Sqlite;
 namespace Tests
 {
     /// <summary>The site started by stubs/Site/start on a free port with a new database file; stopped at the end.</summary>
-    public sealed class Site : IDisposable
+    public class Site : IDisposable
     {
         public static readonly string Root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Site).Assembly.Location), "../../../.."));
         public readonly int Port;
         public readonly string Db = Path.Combine(Path.GetTempPath(), "enterprise-site-" + Guid.NewGuid().ToString("N") + ".db");
         readonly Process mProcess;
 
-        public Site()
+        public Site() : this(null) { }
+
+        /// <summary>The site on a database file that the SQL made first.</summary>
+        protected Site(string before)
         {
+            if (before != null)
+                Sql(before);
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
             Port = ((IPEndPoint)l.LocalEndpoint).Port;
@@ -117,19 +122,56 @@ namespace Tests
         readonly CookieContainer mCookies = new CookieContainer();
         readonly string mBase;
 
-        public Browser(Site site) { mBase = "http://127.0.0.1:" + site.Port + "/"; }
+        public Browser(Site site) { mBase = "http://127.0.0.1:" + site.Port + "/web/"; }
 
-        public WebPage Get(string path) { return Send(path, null); }
+        string Absolute(string url) { return url.StartsWith("http") ? url : url.StartsWith("/") ? mBase.Substring(0, mBase.Length - 5) + url : mBase + url; }
+
+        public WebPage Get(string path) { return Send(path, null, null); }
 
         /// <summary>Posts the page's form back with these values; button is the text of the submit button pressed, or null.</summary>
         public WebPage Post(WebPage page, string button, params (string Name, string Value)[] values)
+        {
+            var body = string.Join("&", Fields(page, button, values).Select(kv => HttpUtility.UrlEncode(kv.Key) + "=" + HttpUtility.UrlEncode(kv.Value)));
+            return Send(page.Url, Encoding.UTF8.GetBytes(body), "application/x-www-form-urlencoded");
+        }
+
+        static List<KeyValuePair<string, string>> Fields(WebPage page, string button, (string Name, string Value)[] values)
         {
             var f = page.Form().Where(kv => !values.Any(v => v.Name == kv.Key)).ToList();
             f.AddRange(values.Select(v => new KeyValuePair<string, string>(v.Name, v.Value)));
             if (button != null)
                 f.Add(new KeyValuePair<string, string>(Regex.Match(page.Html, @"<input type=""submit"" name=""([^""]+)"" value=""" + Regex.Escape(button) + @"""").Groups[1].Value, button));
-            var body = string.Join("&", f.Select(kv => HttpUtility.UrlEncode(kv.Key) + "=" + HttpUtility.UrlEncode(kv.Value)));
-            return Send(page.Url, Encoding.UTF8.GetBytes(body));
+            return f;
+        }
+
+        /// <summary>Posts the form as multipart/form-data, the file (name "" for none) in the file input.</summary>
+        public WebPage Upload(WebPage page, string button, string fileName, string contentType, byte[] data, params (string Name, string Value)[] values)
+        {
+            var boundary = "----" + Guid.NewGuid().ToString("N");
+            var body = new MemoryStream();
+            void Write(string s) { var b = Encoding.UTF8.GetBytes(s); body.Write(b, 0, b.Length); }
+            foreach (var kv in Fields(page, button, values))
+                Write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + kv.Key + "\"\r\n\r\n" + kv.Value + "\r\n");
+            Write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + Regex.Match(page.Html, @"type=""file"" name=""([^""]+)""").Groups[1].Value
+                + "\"; filename=\"" + fileName + "\"\r\nContent-Type: " + contentType + "\r\n\r\n");
+            body.Write(data, 0, data.Length);
+            Write("\r\n--" + boundary + "--\r\n");
+            return Send(page.Url, body.ToArray(), "multipart/form-data; boundary=" + boundary);
+        }
+
+        /// <summary>A GET that returns the raw answer: status, headers and bytes.</summary>
+        public (int Status, WebHeaderCollection Headers, byte[] Body) Fetch(string path, int? rangeFrom = null)
+        {
+            var r = (HttpWebRequest)WebRequest.Create(Absolute(path));
+            r.CookieContainer = mCookies;
+            if (rangeFrom != null)
+                r.AddRange(rangeFrom.Value);
+            using (var resp = (HttpWebResponse)r.GetResponse())
+            using (var ms = new MemoryStream())
+            {
+                resp.GetResponseStream().CopyTo(ms);
+                return ((int)resp.StatusCode, resp.Headers, ms.ToArray());
+            }
         }
 
         /// <summary>Posts back as the control's change does (AutoPostBack).</summary>
@@ -138,14 +180,14 @@ namespace Tests
             return Post(page, null, (name, value), ("__EVENTTARGET", name));
         }
 
-        WebPage Send(string url, byte[] body)
+        WebPage Send(string url, byte[] body, string contentType)
         {
-            var r = (HttpWebRequest)WebRequest.Create(url.StartsWith("http") ? url : mBase + url);
+            var r = (HttpWebRequest)WebRequest.Create(Absolute(url));
             r.CookieContainer = mCookies;
             if (body != null)
             {
                 r.Method = "POST";
-                r.ContentType = "application/x-www-form-urlencoded";
+                r.ContentType = contentType;
                 using (var s = r.GetRequestStream())
                     s.Write(body, 0, body.Length);
             }

@@ -17,12 +17,14 @@ namespace Forks.EnterpriseServices.DataForm
 {
     public class DFFieldInfo
     {
-        internal DFFieldInfo(PropertyInfo p)
+        /// <summary>The caption: the class's DFCPrompt for the property, else its LogicName, else its DFPrompt, else its name.</summary>
+        internal DFFieldInfo(PropertyInfo p, Type owner)
         {
             Property = p;
             var ln = (LogicNameAttribute)Attribute.GetCustomAttribute(p, typeof(LogicNameAttribute), true);
             var prompt = (DFPromptAttribute)Attribute.GetCustomAttribute(p, typeof(DFPromptAttribute), true);
-            LogicName = ln != null ? ln.LogicName : prompt != null ? prompt.Prompt : p.Name;
+            var classPrompt = owner.GetCustomAttributes(typeof(DFCPromptAttribute), true).Cast<DFCPromptAttribute>().FirstOrDefault(c => c.Property == p.Name);
+            LogicName = classPrompt != null ? classPrompt.Prompt : ln != null ? ln.LogicName : prompt != null ? prompt.Prompt : p.Name;
         }
 
         internal readonly PropertyInfo Property;
@@ -40,7 +42,7 @@ namespace Forks.EnterpriseServices.DataForm
             get
             {
                 var p = mType.GetProperty(propertyName) ?? throw new ArgumentException(mType.Name + " has no property " + propertyName);
-                return new DFFieldInfo(p);
+                return new DFFieldInfo(p, mType);
             }
         }
     }

@@ -112,7 +112,17 @@ namespace FendaVan.WebControls2
 
         public string DetailPage { get; set; }
         public DFBrowseGridColumnCollection Columns { get; } = new DFBrowseGridColumnCollection();
-        public DQueryDom Query { get; set; }
+        /// <summary>Kept in the server's cache between postbacks, so that a later DataBind runs it again.</summary>
+        public DQueryDom Query
+        {
+            get { return ViewState["Query"] is string key ? (DQueryDom)HttpRuntime.Cache[key] : null; }
+            set
+            {
+                var key = "DFBrowseGrid." + Guid.NewGuid().ToString("N");
+                HttpRuntime.Cache.Insert(key, value, null, System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromHours(1));
+                ViewState["Query"] = key;
+            }
+        }
         public GridLayout GridLayout { get; set; }
         public bool AllowPaging { get; set; } = true;
 
@@ -143,21 +153,22 @@ namespace FendaVan.WebControls2
 
         public override void DataBind()
         {
-            if (Query != null)
+            var query = Query;
+            if (query != null)
             {
-                var names = Query.Columns.Select(c => c.Property).ToList();
+                var names = query.Columns.Select(c => c.Property).ToList();
                 if (names.Count > 0)
                     foreach (var p in new[] { "ID" }.Concat(Columns.OfType<DFBrowseGridColumn>().Select(c => c.Property)))
                         if (!names.Contains(p))
                         {
-                            Query.Columns.Add(DQSelectColumn.Field(p));
+                            query.Columns.Add(DQSelectColumn.Field(p));
                             names.Add(p);
                         }
                 var data = new DFGridDataTable();
                 using (var s = (DmoSession)Dmo.NewSession())
                 {
-                    var rows = s.Rows(Query, new List<Type>());
-                    data.Columns = Query.Columns.Count > 0 ? Query.Columns.Select(c => c.Property).ToList() : DmoMeta.Of(Query.From.RootSource.Alias.Type).LoadNames.ToList();
+                    var rows = s.Rows(query, new List<Type>());
+                    data.Columns = query.Columns.Count > 0 ? query.Columns.Select(c => c.Property).ToList() : DmoMeta.Of(query.From.RootSource.Alias.Type).LoadNames.ToList();
                     foreach (var r in rows)
                     {
                         var row = new DFDataRow();
@@ -182,7 +193,8 @@ namespace FendaVan.WebControls2
         {
             Controls.Clear();
             var data = Data;
-            var info = Query != null ? new DFInfo(Query.From.RootSource.Alias.Type) : null;
+            var query = Query;
+            var info = query != null ? new DFInfo(query.From.RootSource.Alias.Type) : null;
             var columns = Columns.SelectMany(c => c is DFBrowseGridAutoColumn
                 ? data.Columns.Where(n => n != "ID").Select(n => (DFBrowseGridColumnBase)new DFBrowseGridColumn(n))
                 : new[] { c }).ToList();
