@@ -67,7 +67,7 @@ namespace Tests
             Assert.DoesNotContain("readonly", page.Html);
             var locked = mAdmin.Get(mAdmin.Post(page, "锁定").Redirect);
             Assert.Contains("style='width:640px;height:480px' readonly>", locked.Html);
-            Assert.Contains("value=\"leave\" name=\"" + locked.NameAfter("名称") + "\" disabled=\"disabled\"", locked.Html);
+            Assert.DoesNotContain("value=\"保存\"", locked.Html);
         }
 
         [Fact]

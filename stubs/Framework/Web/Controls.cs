@@ -370,17 +370,39 @@ namespace FendaVan.WebControls2
         public object DFValue { get { return SelectedValue; } set { SelectedValue = Convert.ToString(value); } }
     }
 
-    /// <summary>Remembered keywords of a kind (DataKind), bound to a text property.</summary>
-    public class DFMemoInfo : TextBox, IDFInput
+    /// <summary>A text input bound to a property that offers the remembered words of its kind (DataKind) and remembers the ones saved.</summary>
+    public class DFMemoInfo : MemoInput, IDFInput
     {
-        public string DataKind { get; set; }
         public object DFValue { get { return Text; } set { Text = DFContainer.Format(value); } }
     }
 
+    /// <summary>A text input that offers the remembered words of its kind (DataKind).</summary>
     public class MemoInput : TextBox
     {
         public string DataKind { get; set; }
         public string Value { get { return Text ?? ""; } }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            Attributes["list"] = ClientID + "_list";
+            base.Render(writer);
+            writer.Write("<datalist id='" + ClientID + "_list'>");
+            foreach (var i in ChoiceSource.Items("Wpf_MemoInputs", DataKind))
+                writer.Write("<option value='" + HttpUtility.HtmlAttributeEncode(i.Value) + "'/>");
+            writer.Write("</datalist>");
+        }
+    }
+
+    /// <summary>The remembered inputs of each kind: the words of a saved text, split at spaces and ';'.</summary>
+    internal static class MemoList
+    {
+        internal static void Remember(string kind, string text)
+        {
+            using (var s = (DmoSession)Dmo.NewSession())
+                foreach (var word in (text ?? "").Split(new[] { ' ', ';' }, StringSplitOptions.RemoveEmptyEntries).Distinct())
+                    if (s.Scalar("SELECT 1 FROM Frameworks_MemoInput WHERE Kind = @p0 AND Text = @p1", kind, word) == null)
+                        s.Insert(new Frameworks_MemoInput { Kind = kind, Text = word });
+        }
     }
 
     public static class AspUtil

@@ -108,8 +108,6 @@ namespace FendaVan.WebControls2
             mRanges.Add(Tuple.Create(property, min, max, minName, maxName));
         }
 
-        internal IEnumerable<Control> Controls { get { return mBindings.Select(b => b.Key); } }
-
         internal void AppToUI(object dmo)
         {
             foreach (var b in mBindings)
@@ -124,6 +122,8 @@ namespace FendaVan.WebControls2
                 var p = mInfo.Type.GetProperty(b.Value);
                 if (b.Key is IDFInput input && !(b.Key is DFValueLabel) && p.CanWrite)
                     p.SetValue(dmo, Parse(input.DFValue, p.PropertyType));
+                if (b.Key is DFMemoInfo memo)
+                    MemoList.Remember(memo.DataKind, memo.Text);
             }
         }
 

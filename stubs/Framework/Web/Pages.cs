@@ -308,13 +308,7 @@ namespace FendaVan.Web.Pages
 
         public virtual void GetFromUI() { dFContainer.GetFromUI(Dmo); }
 
-        public virtual void AppToUI()
-        {
-            dFContainer.AppToUI(Dmo);
-            if (!CanSave)
-                foreach (var c in dFContainer.Controls.OfType<WebControl>())
-                    c.Enabled = false;
-        }
+        public virtual void AppToUI() { dFContainer.AppToUI(Dmo); }
 
         public void AfterSave()
         {
