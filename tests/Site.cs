@@ -111,7 +111,7 @@ namespace Tests
             foreach (Match m in Regex.Matches(Html, @"<select\b[^>]*name=[""']([^""']*)[""'][^>]*>(.*?)</select>", RegexOptions.Singleline))
                 f.Add(new KeyValuePair<string, string>(m.Groups[1].Value, Regex.Match(m.Groups[2].Value, @"<option value=[""']([^""']*)[""'] selected").Groups[1].Value));
             foreach (Match m in Regex.Matches(Html, @"<textarea\b[^>]*name=[""']([^""']*)[""'][^>]*>(.*?)</textarea>", RegexOptions.Singleline))
-                f.Add(new KeyValuePair<string, string>(m.Groups[1].Value, HttpUtility.HtmlDecode(m.Groups[2].Value.TrimStart('\r', '\n', '\t'))));
+                f.Add(new KeyValuePair<string, string>(m.Groups[1].Value, HttpUtility.HtmlDecode(Regex.Replace(m.Groups[2].Value, "^\r?\n", ""))));
             return f;
         }
     }
@@ -131,8 +131,12 @@ namespace Tests
         /// <summary>Posts the page's form back with these values; button is the text of the submit button pressed, or null.</summary>
         public WebPage Post(WebPage page, string button, params (string Name, string Value)[] values)
         {
-            var body = string.Join("&", Fields(page, button, values).Select(kv => HttpUtility.UrlEncode(kv.Key) + "=" + HttpUtility.UrlEncode(kv.Value)));
-            return Send(page.Url, Encoding.UTF8.GetBytes(body), "application/x-www-form-urlencoded");
+            return Send(page.Url, Body(page, button, values), "application/x-www-form-urlencoded");
+        }
+
+        public byte[] Body(WebPage page, string button, params (string Name, string Value)[] values)
+        {
+            return Encoding.UTF8.GetBytes(string.Join("&", Fields(page, button, values).Select(kv => HttpUtility.UrlEncode(kv.Key) + "=" + HttpUtility.UrlEncode(kv.Value))));
         }
 
         static List<KeyValuePair<string, string>> Fields(WebPage page, string button, (string Name, string Value)[] values)
@@ -162,10 +166,22 @@ namespace Tests
         /// <summary>A GET that returns the raw answer: status, headers and bytes.</summary>
         public (int Status, WebHeaderCollection Headers, byte[] Body) Fetch(string path, int? rangeFrom = null)
         {
-            var r = (HttpWebRequest)WebRequest.Create(Absolute(path));
+            return Raw(path, null, null, rangeFrom);
+        }
+
+        public (int Status, WebHeaderCollection Headers, byte[] Body) Raw(string url, byte[] body, string contentType, int? rangeFrom = null)
+        {
+            var r = (HttpWebRequest)WebRequest.Create(Absolute(url));
             r.CookieContainer = mCookies;
             if (rangeFrom != null)
                 r.AddRange(rangeFrom.Value);
+            if (body != null)
+            {
+                r.Method = "POST";
+                r.ContentType = contentType;
+                using (var s = r.GetRequestStream())
+                    s.Write(body, 0, body.Length);
+            }
             using (var resp = (HttpWebResponse)r.GetResponse())
             using (var ms = new MemoryStream())
             {

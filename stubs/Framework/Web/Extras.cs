@@ -242,7 +242,8 @@ namespace FendaVan.WebControls2
     /// <summary>Shows a sheet as a table with an input for each input cell; keeps it across postbacks with the typed values.</summary>
     public class SheetViewer : WebControl, IPostBackDataHandler
     {
-        public Sheet Sheet { get { return (Sheet)ViewState["Sheet"]; } set { ViewState["Sheet"] = value; } }
+        /// <summary>The sheet shown; an empty one until one is set.</summary>
+        public Sheet Sheet { get { return (Sheet)ViewState["Sheet"] ?? Sheet.FromTemplate(""); } set { ViewState["Sheet"] = value; } }
         public bool ReadOnly { get; set; }
 
         public void ReCalc()
@@ -260,8 +261,6 @@ namespace FendaVan.WebControls2
         protected override void Render(HtmlTextWriter writer)
         {
             var sheet = Sheet;
-            if (sheet == null)
-                return;
             int input = 0;
             writer.Write("<table class='sheet' border='1'>");
             foreach (var row in sheet.Rows)
@@ -282,7 +281,7 @@ namespace FendaVan.WebControls2
         public bool LoadPostData(string postDataKey, NameValueCollection post)
         {
             var sheet = Sheet;
-            if (sheet == null || ReadOnly)
+            if (ReadOnly)
                 return false;
             for (int i = 0; i < sheet.Values.Count; i++)
                 if (post[UniqueID + "$" + i] != null)
@@ -299,7 +298,23 @@ namespace FendaVan.WebControls2
     {
         public void Export(Sheet sheet, string fileName)
         {
-            throw new NotSupportedException("保存为Excel还不能用");
+            var book = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            var ws = book.CreateSheet("Sheet1");
+            int input = 0;
+            for (int r = 0; r < sheet.Rows.Count; r++)
+            {
+                var row = ws.CreateRow(r);
+                for (int c = 0; c < sheet.Rows[r].Length; c++)
+                    row.CreateCell(c).SetCellValue(sheet.Text(sheet.Rows[r][c], ref input));
+            }
+            var data = new MemoryStream();
+            book.Write(data);
+            var response = HttpContext.Current.Response;
+            response.Clear();
+            response.ContentType = "application/vnd.ms-excel";
+            response.AppendHeader("Content-Disposition", "attachment; filename=" + HttpUtility.UrlEncode(fileName));
+            response.BinaryWrite(data.ToArray());
+            response.End();
         }
     }
 }

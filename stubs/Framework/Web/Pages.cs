@@ -58,6 +58,9 @@ namespace FendaVan.WebPluginFramework.Pages
             InitForm(form);
         }
 
+        /// <summary>Writes no indentation, which would end up in the values of text areas.</summary>
+        protected override HtmlTextWriter CreateHtmlTextWriter(TextWriter tw) { return new HtmlTextWriter(tw, ""); }
+
         protected override void RaisePostBackEvent(IPostBackEventHandler sourceControl, string eventArgument)
         {
             try
