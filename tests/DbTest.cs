@@ -4,7 +4,6 @@ using System.Linq;
 using FendaVan.WebPluginFramework;
 using Forks.EnterpriseServices.DomainObjects2;
 using Forks.EnterpriseServices.DomainObjects2.DQuery;
-using Mono.Data.Sqlite;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -34,18 +33,7 @@ namespace Tests
         }
 
         /// <summary>Runs SQL on the file directly and returns the first value, if any.</summary>
-        protected object Sql(string sql)
-        {
-            using (var c = new SqliteConnection("Data Source=" + DbFile))
-            {
-                c.Open();
-                using (var cmd = c.CreateCommand())
-                {
-                    cmd.CommandText = sql;
-                    return cmd.ExecuteScalar();
-                }
-            }
-        }
+        protected object Sql(string sql) { return Site.Sql(DbFile, sql); }
 
         public void Dispose()
         {

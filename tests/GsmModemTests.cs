@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Quasalia.Web.Pages.GsmModem;
 using Xunit;
@@ -19,10 +17,7 @@ namespace Tests
 
         public Modem()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            var port = Site.FreePort();
             mProcess = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(Site.Root, "stubs/Modem/bin/Debug/net48/Modem.exe")} {port} {Inbox} {Sent}")
                 { UseShellExecute = false, RedirectStandardOutput = true });
             mProcess.StandardOutput.ReadLine();

@@ -28,10 +28,7 @@ namespace Tests
         {
             if (before != null)
                 Sql(before);
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            Port = FreePort();
             var psi = new ProcessStartInfo("bash", Path.Combine(Root, "stubs/Site/start")) { UseShellExecute = false, RedirectStandardOutput = true };
             psi.EnvironmentVariables["PORT"] = Port.ToString();
             psi.EnvironmentVariables["DB"] = Db;
@@ -42,12 +39,19 @@ namespace Tests
             throw new Exception("the site did not start");
         }
 
-        public string Log { get { return File.ReadAllText(Path.Combine(Root, "stubs/Site/run", Port.ToString(), "mono.log")); } }
-
-        /// <summary>Runs SQL on the site's database and returns the first value.</summary>
-        public object Sql(string sql)
+        public static int FreePort()
         {
-            using (var c = new SqliteConnection("Data Source=" + Db))
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>Runs SQL on a SQLite file and returns the first value.</summary>
+        public static object Sql(string file, string sql)
+        {
+            using (var c = new SqliteConnection("Data Source=" + file))
             {
                 c.Open();
                 using (var cmd = c.CreateCommand())
@@ -57,6 +61,11 @@ namespace Tests
                 }
             }
         }
+
+        public string Log { get { return File.ReadAllText(Path.Combine(Root, "stubs/Site/run", Port.ToString(), "mono.log")); } }
+
+        /// <summary>Runs SQL on the site's database and returns the first value.</summary>
+        public object Sql(string sql) { return Sql(Db, sql); }
 
         public Browser SignIn(string user)
         {
@@ -164,12 +173,13 @@ namespace Tests
         }
 
         /// <summary>A GET that returns the raw answer: status, headers and bytes.</summary>
-        public (int Status, WebHeaderCollection Headers, byte[] Body) Fetch(string path, int? rangeFrom = null)
+        public (int Status, WebHeaderCollection Headers, byte[] Body, string Url) Fetch(string path, int? rangeFrom = null)
         {
             return Raw(path, null, null, rangeFrom);
         }
 
-        public (int Status, WebHeaderCollection Headers, byte[] Body) Raw(string url, byte[] body, string contentType, int? rangeFrom = null)
+        /// <summary>The answer as it came: status, headers, bytes and the URL after redirects.</summary>
+        public (int Status, WebHeaderCollection Headers, byte[] Body, string Url) Raw(string url, byte[] body, string contentType, int? rangeFrom = null)
         {
             var r = (HttpWebRequest)WebRequest.Create(Absolute(url));
             r.CookieContainer = mCookies;
@@ -186,7 +196,7 @@ namespace Tests
             using (var ms = new MemoryStream())
             {
                 resp.GetResponseStream().CopyTo(ms);
-                return ((int)resp.StatusCode, resp.Headers, ms.ToArray());
+                return ((int)resp.StatusCode, resp.Headers, ms.ToArray(), resp.ResponseUri.ToString());
             }
         }
 
@@ -198,18 +208,8 @@ namespace Tests
 
         WebPage Send(string url, byte[] body, string contentType)
         {
-            var r = (HttpWebRequest)WebRequest.Create(Absolute(url));
-            r.CookieContainer = mCookies;
-            if (body != null)
-            {
-                r.Method = "POST";
-                r.ContentType = contentType;
-                using (var s = r.GetRequestStream())
-                    s.Write(body, 0, body.Length);
-            }
-            using (var resp = (HttpWebResponse)r.GetResponse())
-            using (var reader = new StreamReader(resp.GetResponseStream(), Encoding.UTF8))
-                return new WebPage { Url = resp.ResponseUri.ToString(), Html = reader.ReadToEnd() };
+            var r = Raw(url, body, contentType);
+            return new WebPage { Url = r.Url, Html = Encoding.UTF8.GetString(r.Body) };
         }
     }
 }

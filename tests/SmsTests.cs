@@ -2,10 +2,7 @@ using System;
 using System.Linq;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
-using Mono.Data.Sqlite;
 using Quasalia.Web.Pages.EIE;
 using Xunit;
 
@@ -23,18 +20,7 @@ namespace Tests
             return output.ToString().Trim();
         }
 
-        object Sql(string sql)
-        {
-            using (var c = new SqliteConnection("Data Source=" + mDb))
-            {
-                c.Open();
-                using (var cmd = c.CreateCommand())
-                {
-                    cmd.CommandText = sql;
-                    return cmd.ExecuteScalar();
-                }
-            }
-        }
+        object Sql(string sql) { return Site.Sql(mDb, sql); }
 
         public void Dispose()
         {
@@ -86,10 +72,7 @@ namespace Tests
         [Fact]
         public void WcfSenderAndReceiverGoThroughTheGateway()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            var port = Site.FreePort();
             var gateway = Process.Start(new ProcessStartInfo("mono", Path.Combine(Site.Root, "stubs/SmsService/bin/Debug/net48/SmsService.exe") + $" {port} acc pw 10000")
                 { UseShellExecute = false, RedirectStandardOutput = true });
             try

@@ -303,7 +303,7 @@ namespace Forks.EnterpriseServices.DomainObjects2
 
     /// <summary>
     /// The SQLite file: its path comes from File (a test), else the DB environment variable, else
-    /// the site's appSettings "Database". At its first use in the process the tables are made or
+    /// the site's appSettings "Database" (under the site's folder). At its first use in the process the tables are made or
     /// widened from the business-object classes, a new database is seeded, and each data patch
     /// that has not run yet runs once.
     /// </summary>
@@ -315,7 +315,13 @@ namespace Forks.EnterpriseServices.DomainObjects2
 
         internal static string Path
         {
-            get { return File ?? Environment.GetEnvironmentVariable("DB") ?? ConfigurationManager.AppSettings["Database"] ?? "enterprise.db"; }
+            get
+            {
+                var configured = ConfigurationManager.AppSettings["Database"];
+                if (configured != null && System.Web.Hosting.HostingEnvironment.IsHosted)
+                    configured = System.IO.Path.Combine(System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath, configured);
+                return File ?? Environment.GetEnvironmentVariable("DB") ?? configured ?? "enterprise.db";
+            }
         }
 
         internal static SqliteConnection Connect()
