@@ -369,7 +369,7 @@ namespace Forks.EnterpriseServices.DomainObjects2
 
         static void Prepare(SqliteConnection conn)
         {
-            var types = ProjectTypes().ToList();
+            var types = ProjectTypes();
             foreach (var m in types.Where(IsDmo).Select(DmoMeta.Of).Where(m => m.Columns.Count > 0))
             {
                 var have = ColumnsOf(conn, m.Table);
@@ -413,8 +413,15 @@ namespace Forks.EnterpriseServices.DomainObjects2
                     || t.IsDefined(typeof(MapToTableAttribute), false) || typeof(Base).IsAssignableFrom(t));
         }
 
-        /// <summary>The types of this assembly and of every loaded or referenced assembly that uses it.</summary>
+        static List<Type> sProjectTypes;
+
+        /// <summary>The types of this assembly and of every loaded or referenced assembly that uses it, found once.</summary>
         internal static IEnumerable<Type> ProjectTypes()
+        {
+            return sProjectTypes ?? (sProjectTypes = FindProjectTypes());
+        }
+
+        static List<Type> FindProjectTypes()
         {
             var me = typeof(DmoDatabase).Assembly;
             var seen = new Dictionary<string, Assembly>();
@@ -432,7 +439,7 @@ namespace Forks.EnterpriseServices.DomainObjects2
             {
                 try { return a.GetTypes(); }
                 catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); }
-            });
+            }).ToList();
         }
     }
 }

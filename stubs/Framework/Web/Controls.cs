@@ -467,10 +467,11 @@ namespace FendaVan.WebControls2
             bool tree = typeof(TreeBaseInfo).IsAssignableFrom(type);
             if (tree)
                 TreeUtil.AddTreeOrderBy(q.OrderBy);
-            var name = DmoMeta.Of(type).Props.ContainsKey("Name") ? "Name" : "Text";
+            var props = DmoMeta.Of(type).Props;
+            var name = props.ContainsKey("Name") ? props["Name"] : props["Text"];
             return s.ExecuteList(q).Cast<object>().Select(o => new KeyValuePair<string, string>(
-                Convert.ToString(DmoMeta.Of(type).Props["ID"].GetValue(o)),
-                (tree ? TreeUtil.GetTreePrefix(((TreeBaseInfo)o).Depth) : "") + DmoMeta.Of(type).Props[name].GetValue(o))).ToList();
+                Convert.ToString(props["ID"].GetValue(o)),
+                (tree ? TreeUtil.GetTreePrefix(((TreeBaseInfo)o).Depth) : "") + name.GetValue(o))).ToList();
         }
     }
 }

@@ -59,6 +59,9 @@ namespace Forks.EnterpriseServices.DataForm
 
         internal readonly Type Type;
         internal readonly string LogicName;
+
+        /// <summary>The role for an action on the object: module.LogicName.action, e.g. BaseFunctions.公告.审核.</summary>
+        internal string Role(string action) { return Type.Namespace.Split('.')[1] + "." + LogicName + "." + action; }
         public string Name { get { return Type.Name; } }
         public DFFieldInfoCollection Fields { get; }
     }
@@ -134,7 +137,7 @@ namespace FendaVan.WebControls2
             {
                 var input = b.Key as IDFInput;
                 var v = input?.DFValue;
-                if (v == null || (v is string s && s.Length == 0) || (b.Key is DFChoiceBox c && c.TreeFilter) || b.Key is DFCheckBox)
+                if (v == null || (v is string s && s.Length == 0) || (b.Key is DFChoiceBox c && c.TreeFilter))
                     continue;
                 var type = mInfo.Type.GetProperty(b.Value).PropertyType;
                 if (type == typeof(string) && !(b.Key is ChoiceBox))

@@ -268,10 +268,11 @@ namespace FendaVan.WebControls2
             Controls.Clear();
             mInputs.Clear();
             var items = mEditor.Items.ToList();
+            var info = new DFInfo(mEditor.ItemType);
             var table = new Table { CssClass = "grid" };
             var head = new TableHeaderRow();
             foreach (var c in Columns)
-                head.Cells.Add(new TableHeaderCell { Text = HttpUtility.HtmlEncode(new DFInfo(mEditor.ItemType).Fields[c.Property].LogicName) });
+                head.Cells.Add(new TableHeaderCell { Text = HttpUtility.HtmlEncode(info.Fields[c.Property].LogicName) });
             head.Cells.Add(new TableHeaderCell());
             table.Rows.Add(head);
             for (int i = 0; i < items.Count; i++)
@@ -285,7 +286,7 @@ namespace FendaVan.WebControls2
                     var cell = new TableCell();
                     tr.Cells.Add(cell);
                     var input = c.CreateInput();
-                    var field = new DFInfo(mEditor.ItemType).Fields[c.Property];
+                    var field = info.Fields[c.Property];
                     if (input == null || !mEditor.IsEditable(field, item))
                         input = new DFValueLabel();
                     ((IDFInput)input).DFValue = field.Property.GetValue(item);

@@ -291,7 +291,7 @@ namespace FendaVan.Web.Pages
         /// <summary>The user's role "module.LogicName.action", e.g. BaseFunctions.公告.审核.</summary>
         protected virtual bool CheckDefaultRole(string lastRoleName)
         {
-            return CurrentUser != null && CurrentUser.IsInRole(typeof(TDmo).Namespace.Split('.')[1] + "." + mDFInfo.LogicName + "." + lastRoleName);
+            return CurrentUser != null && CurrentUser.IsInRole(mDFInfo.Role(lastRoleName));
         }
 
         protected bool Role(string action)
@@ -444,7 +444,7 @@ namespace FendaVan.Web.Pages
 
         protected virtual void InitRights()
         {
-            if (CurrentUser == null || !CurrentUser.IsInRole(typeof(TDmo).Namespace.Split('.')[1] + "." + mDFInfo.LogicName + ".访问"))
+            if (CurrentUser == null || !CurrentUser.IsInRole(mDFInfo.Role("访问")))
                 throw new AppSecurityException();
         }
 
