@@ -113,9 +113,10 @@ namespace Tests
         public void CenterPartShowsTheNewestCheckedBulletinsAndCounts()
         {
             var id = New(mAdmin, "", "B-center", check: true);
+            New(mAdmin, "", "B-center-draft");
             var home = mAdmin.Get("Default.aspx");
             Assert.Contains($"<a href='Bulletin_/BulletinView.aspx?ID={id}'>B-center</a>", home.Html);
-            var all = mSite.Sql("SELECT COUNT(*) FROM Frameworks_Bulletin");
+            var all = mSite.Sql("SELECT COUNT(*) FROM Frameworks_Bulletin WHERE BillState = 1");
             var today = mSite.Sql("SELECT COUNT(*) FROM Frameworks_Bulletin WHERE CheckDate >= date('now', 'localtime')");
             Assert.Contains($"今日发布{today}条 昨日发布0条 本月发布{today}条 累计发布{all}条", home.Html);
         }

@@ -158,9 +158,20 @@ namespace Tests
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, image.Body);
             Assert.Equal("<TextArea style='width:100%;height:100%'>a&lt;b&gt;&amp;c 0123456789</TextArea>", Encoding.UTF8.GetString(mAdmin.Fetch("DocFile_/Download.aspx?ID=" + Id("t.txt")).Body));
             Assert.Contains("不能查看的文件类型", mAdmin.Get("DocFile_/Download.aspx?ID=" + Id("d.pdf")).Text);
-            var part = mAdmin.Fetch("DocFile_/Download.aspx?Download=1&ID=" + Id("t.txt"), 10);
+        }
+
+        [Fact]
+        public void RangeSendsOnlyTheBytesAsked()
+        {
+            var folder = NewFolder("range");
+            Rights("admin", folder, 7);
+            Upload(mAdmin, folder, "r.txt", "text/plain", Encoding.UTF8.GetBytes("0123456789abcdefgh"));
+            var url = "DocFile_/Download.aspx?Download=1&ID=" + mSite.Sql("SELECT ID FROM DocFile WHERE FileName = 'r.txt'");
+            var part = mAdmin.Fetch(url, 10, 13);
             Assert.Equal(206, part.Status);
-            Assert.Equal("bytes 10-7/17", part.Headers["Content-Range"]);
+            Assert.Equal(("bytes 10-13/18", "abcd"), (part.Headers["Content-Range"], Encoding.UTF8.GetString(part.Body)));
+            var tail = mAdmin.Fetch(url, 15);
+            Assert.Equal(("bytes 15-17/18", "fgh"), (tail.Headers["Content-Range"], Encoding.UTF8.GetString(tail.Body)));
         }
 
         [Fact]

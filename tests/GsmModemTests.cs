@@ -104,6 +104,14 @@ namespace Tests
         }
 
         [Fact]
+        public void SevenBitTextKeepsItsLengthAndTheGsmAlphabet()
+        {
+            var sm = new ReceivedSM();
+            sm.ParseContent(Center + "040D91683110325476F8000021806151123000" + "07" + "618058308E9001");
+            Assert.Equal("a@b$c_d", sm.Content);
+        }
+
+        [Fact]
         public void ReceiverListsAndClearsTheStoredMessages()
         {
             File.WriteAllLines(mModem.Inbox, new[] { Ucs2, Bit7 });

@@ -68,7 +68,14 @@ namespace Tests
             Assert.Equal(new[] { a, b }, Find("关键字", "red"));
             Assert.Equal(new[] { b }, Find("答:", "reboot"));
             Assert.Equal(new[] { b }, Find("所有文本:", "rebooting"));
-            Assert.Empty(Find("所有文本:", "alpha"));
+        }
+
+        [Fact]
+        public void AllTextFindsAQuestionWithoutAnswers()
+        {
+            var id = NewQuestion(mAdmin, "QA unanswered gamma");
+            var list = mAdmin.Get("Question_/QuestionList.aspx");
+            Assert.Contains($"QuestionEdit.aspx?ID={id}'", mAdmin.Post(list, "查询", (list.NameAfter("所有文本:"), "unanswered gamma")).Html);
         }
 
         [Fact]

@@ -173,17 +173,19 @@ namespace Tests
         }
 
         /// <summary>A GET that returns the raw answer: status, headers and bytes.</summary>
-        public (int Status, WebHeaderCollection Headers, byte[] Body, string Url) Fetch(string path, int? rangeFrom = null)
+        public (int Status, WebHeaderCollection Headers, byte[] Body, string Url) Fetch(string path, int? rangeFrom = null, int? rangeTo = null)
         {
-            return Raw(path, null, null, rangeFrom);
+            return Raw(path, null, null, rangeFrom, rangeTo);
         }
 
         /// <summary>The answer as it came: status, headers, bytes and the URL after redirects.</summary>
-        public (int Status, WebHeaderCollection Headers, byte[] Body, string Url) Raw(string url, byte[] body, string contentType, int? rangeFrom = null)
+        public (int Status, WebHeaderCollection Headers, byte[] Body, string Url) Raw(string url, byte[] body, string contentType, int? rangeFrom = null, int? rangeTo = null)
         {
             var r = (HttpWebRequest)WebRequest.Create(Absolute(url));
             r.CookieContainer = mCookies;
-            if (rangeFrom != null)
+            if (rangeTo != null)
+                r.AddRange(rangeFrom.Value, rangeTo.Value);
+            else if (rangeFrom != null)
                 r.AddRange(rangeFrom.Value);
             if (body != null)
             {

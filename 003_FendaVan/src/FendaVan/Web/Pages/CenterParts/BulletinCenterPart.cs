@@ -91,6 +91,7 @@ namespace FendaVan.Web.Pages.CenterParts
                 dom.Where.Conditions.Add(DQCondition.GreaterThanOrEqual("CheckDate", month));
                 object monthC = session.ExecuteScalar(dom);
                 dom.Where.Conditions.Clear();
+                dom.Where.Conditions.Add(DQCondition.EQ("BillState", FendaVan.WPFFrameworks.NameValueTemplate.单据状态.已审核));
                 object totalC = session.ExecuteScalar(dom);
                 bulletinInfo.Text = string.Format(bulletinInfo.Text, todayC, yestodayC, monthC, totalC);
             }

@@ -33,7 +33,8 @@ namespace FendaVan.Web.Pages.DocFile_
             Response.ClearContent();
 
             long start = 0;
-            long end = doc.Size;
+            long end = doc.Size - 1;
+            byte[] data = doc.Data;
             string range = Request.Headers["Range"];
             if (!string.IsNullOrEmpty(range))
             {
@@ -46,14 +47,12 @@ namespace FendaVan.Web.Pages.DocFile_
                 {
                     end = Convert.ToInt64(bits[1]);
                 }
-                else
+                if (end >= doc.Size)
                 {
-                    end = doc.Size - start;
+                    end = doc.Size - 1;
                 }
-                if (end > doc.Size)
-                {
-                    end = doc.Size - start;
-                }
+                data = new byte[end - start + 1];
+                Array.Copy(doc.Data, start, data, 0, data.Length);
                 Response.StatusCode = 206; //Partial Content
                 Response.StatusDescription = "Partial Content";
                 Response.AppendHeader("Content-Range", "bytes " + start + "-" + end + "/" + doc.Size);
@@ -65,7 +64,7 @@ namespace FendaVan.Web.Pages.DocFile_
                 //弹出下载窗口
                 Response.AppendHeader("Content-disposition", "attachment; filename=" + System.Web.HttpUtility.UrlEncode(System.Text.Encoding.UTF8.GetBytes(doc.FileName)));
                 Response.ContentType = "application/octet-stream";
-                Response.BinaryWrite(doc.Data);
+                Response.BinaryWrite(data);
             }
             else 
             {
@@ -86,7 +85,7 @@ namespace FendaVan.Web.Pages.DocFile_
                 }
                 else
                 {
-                    Response.BinaryWrite(doc.Data);
+                    Response.BinaryWrite(data);
                 }
                 if (bText)
                 {

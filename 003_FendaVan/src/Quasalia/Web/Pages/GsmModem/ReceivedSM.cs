@@ -137,10 +137,19 @@ namespace Quasalia.Web.Pages.GsmModem
                 b2[i / 2] = byte.Parse(str.Substring(i, 2),
                     System.Globalization.NumberStyles.AllowHexSpecifier);
             }
-            // Septet values are mapped through ASCII, so GSM characters that differ from ASCII
-            // come out wrong.
-            return Encoding.ASCII.GetString(b2);
+            StringBuilder text = new StringBuilder();
+            foreach (byte septet in b2)
+            {
+                text.Append(Gsm7Alphabet[septet]);
+            }
+            return text.ToString();
         }
+
+        /// <summary>
+        /// GSM 7位缺省字母表（3GPP TS 23.038 基本表），下标为7位编码值
+        /// </summary>
+        const string Gsm7Alphabet = "@£$¥èéùìòÇ\nØø\rÅåΔ_ΦΓΛΩΠΨΣΘΞ\u001bÆæßÉ !\"#¤%&'()*+,-./0123456789:;<=>?"
+            + "¡ABCDEFGHIJKLMNOPQRSTUVWXYZÄÖÑÜ§¿abcdefghijklmnopqrstuvwxyzäöñüà";
 
         /// <summary>
         /// 解析短信的PDU字符串
@@ -194,14 +203,15 @@ namespace Quasalia.Web.Pages.GsmModem
             pos += 12;//接收时间
             pos += 2;//时区
 
-            pos += 2;//跳过[Message»User Data Length]得到的数字数据
+            int length = Convert.ToInt32(message.Substring(pos, 2), 16);//[Message»User Data Length]
+            pos += 2;
             if (ChineseEncoding)
             {
                 Content = DecodingChinese(message.Substring(pos));
             }
             else
             {
-                Content = DecodingBit7(message.Substring(pos));
+                Content = DecodingBit7(message.Substring(pos)).Substring(0, length);
             }
         }
 

@@ -118,9 +118,9 @@ namespace Quasalia.Web.Pages.Question_
                 // The join yields one row per matching answer, so Distinct collapses them back to
                 // one row per question.
                 query.Distinct = true;
-                // With the inner join, only questions that have at least one answer are returned
-                // while either filter is set.
-                query.From.AddJoin(JoinType.Inner, new DQDmoSource(joinAlias), DQExpression.EQ(DQExpression.Field("ID"), DQExpression.Field(joinAlias, "Question_ID")));
+                // The left join keeps questions without answers; the answer filter still needs a
+                // matching answer.
+                query.From.AddJoin(JoinType.LEFT, new DQDmoSource(joinAlias), DQExpression.EQ(DQExpression.Field("ID"), DQExpression.Field(joinAlias, "Question_ID")));
             }
             if (!String.IsNullOrEmpty(answer))
             {

@@ -18,7 +18,7 @@ namespace FendaVan.Web.Pages.Sheet_.SheetFolder_
 
         protected override void InitForm(HtmlForm form)
         {
-            form.Controls.Add(new LiteralControl("<h1>文档目录授权</h1>"));
+            form.Controls.Add(new LiteralControl("<h1>电子表单目录授权</h1>"));
             TableLayoutPanel table = new TableLayoutPanel(2, 3);
             form.Controls.Add(table);
             table.Add(0, 1, 0, 1, new SimpleLabel("请选择用户"));
