@@ -19,10 +19,10 @@ namespace Tests
             mAdmin = site.SignIn("admin");
         }
 
-        string NewType(string name, string remark)
+        string NewType(string name, string remark, string html = Form)
         {
             var edit = mAdmin.Get("CustomBills/CustomBillDefineEdit.aspx");
-            return mAdmin.Post(edit, "保存", (edit.NameAfter("名称"), name), (edit.NameAfter("备注"), remark), ("Html", Form)).Redirect.Split('=')[1];
+            return mAdmin.Post(edit, "保存", (edit.NameAfter("名称"), name), (edit.NameAfter("备注"), remark), ("Html", html)).Redirect.Split('=')[1];
         }
 
         /// <summary>Saves a new bill of the type on the date, with the three fields filled, and returns its ID.</summary>
@@ -100,6 +100,9 @@ namespace Tests
             Assert.EndsWith("CustomBillPrint.aspx?ID=" + id, print.Url);
             Assert.Contains("<th>日期</th><td>2026-11-30</td><th>部门</th><td>业务部</td><th>类型名称</th><td>form</td>", print.Html);
             Assert.Contains("Name: <span class='value'>Bob</span> Age: <span class='value'>42</span></p><span class='value'>a&lt;b</span>", print.Html);
+            var boxes = NewBill(NewType("boxes", "", "<input type='checkbox' value='yes'/><input type='checkbox' value='no' checked/>"), "2026-11-30", "yes", "", "");
+            Assert.Contains("$cf1\" type='checkbox' value='yes' checked=\"checked\"/><input name=\"", mAdmin.Get("CustomBills/CustomBillEdit.aspx?ID=" + boxes).Html);
+            Assert.Contains("<span class='value'>yes</span><span class='value'></span>", mAdmin.Get("CustomBills/CustomBillPrint.aspx?ID=" + boxes).Html);
 
             mAdmin.Post(page, "审核");
             var checkedPage = mAdmin.Get(page.Url);

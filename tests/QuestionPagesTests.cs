@@ -57,6 +57,7 @@ namespace Tests
             Answer(mUser, b, "try rebooting");
             mSite.Sql($"UPDATE Question SET Resolved = 1 WHERE ID = {a}; UPDATE Question SET IsLocked = 1 WHERE ID = {b}");
             var list = mAdmin.Get("Question_/QuestionList.aspx");
+            Assert.Contains("<a href=\"QuestionNew.aspx\">新建</a>", list.Html);
             string[] Find(string label, string value) => Regex.Matches(mAdmin.Post(list, "查询", (list.NameAfter(label), value)).Html, @"QuestionEdit\.aspx\?ID=(\d+)'")
                 .Cast<Match>().Select(m => m.Groups[1].Value).Where(id => id == a || id == b).ToArray();
             Assert.Equal(new[] { a }, Find("问题号", a));

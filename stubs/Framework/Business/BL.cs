@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Web;
+using FendaVan.WebControls2;
 using FendaVan.WebPluginFramework;
 using FendaVan.WPFFrameworks;
 using Forks.EnterpriseServices.DataForm;
@@ -161,6 +162,7 @@ namespace FendaVan.WPFFrameworks
             beforeInsert(dmo);
             Validate(dmo);
             doInsert(dmo);
+            MemoList.Saved(dmo, (DmoSession)Session);
         }
 
         public void Update(T dmo)
@@ -168,6 +170,7 @@ namespace FendaVan.WPFFrameworks
             beforeUpdate(dmo);
             Validate(dmo);
             doUpdate(dmo);
+            MemoList.Saved(dmo, (DmoSession)Session);
         }
 
         /// <summary>A [DFNotEmpty] property that is null or empty stops the save with its LogicName.</summary>

@@ -61,13 +61,25 @@ namespace FendaVan.WPFFrameworks.Utils
         static readonly Regex Field = new Regex(@"<(input|textarea|select)\b[^>]*>", RegexOptions.IgnoreCase);
         static readonly Regex Name = new Regex(@"\sname\s*=\s*(""[^""]*""|'[^']*'|[^\s>]+)", RegexOptions.IgnoreCase);
 
-        /// <summary>Gives each input, textarea and select of a custom form a name of its own: cf1, cf2, ...</summary>
+        static readonly Regex Radio = new Regex(@"\stype\s*=\s*[""']?radio\b", RegexOptions.IgnoreCase);
+
+        /// <summary>Gives each input, textarea and select of a custom form a name of its own: cf1, cf2, ...; radio buttons that share a name share one.</summary>
         public static string DoCustomHtmlMark(string html)
         {
             if (string.IsNullOrEmpty(html))
                 return html;
             int n = 0;
-            return Field.Replace(html, m => Name.Replace(m.Value, "").Insert(m.Groups[1].Length + 1, " name=\"cf" + ++n + "\""));
+            var radios = new Dictionary<string, string>();
+            return Field.Replace(html, m =>
+            {
+                var name = Name.Match(m.Value);
+                var group = name.Success && Radio.IsMatch(m.Value) ? name.Groups[1].Value.Trim('"', '\'') : null;
+                if (group == null || !radios.TryGetValue(group, out var cf))
+                    cf = "cf" + ++n;
+                if (group != null)
+                    radios[group] = cf;
+                return Name.Replace(m.Value, "").Insert(m.Groups[1].Length + 1, " name=\"" + cf + "\"");
+            });
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -76,6 +77,8 @@ namespace FendaVan.WebControls2
         {
             foreach (Control c in Controls)
             {
+                if (!c.Visible)
+                    continue;
                 writer.Write("<span style='margin-right:4px'>");
                 c.RenderControl(writer);
                 writer.Write("</span>");
@@ -396,12 +399,21 @@ namespace FendaVan.WebControls2
     /// <summary>The remembered inputs of each kind: the words of a saved text, split at spaces and ';'.</summary>
     internal static class MemoList
     {
-        internal static void Remember(string kind, string text)
+        static readonly ConditionalWeakTable<object, Dictionary<string, string>> sRead = new ConditionalWeakTable<object, Dictionary<string, string>>();
+
+        /// <summary>A text read from a form into the object, remembered once the object is saved.</summary>
+        internal static void Read(object dmo, string kind, string text) { sRead.GetOrCreateValue(dmo)[kind] = text; }
+
+        /// <summary>Remembers the texts read into the object, in the session that saved it.</summary>
+        internal static void Saved(object dmo, DmoSession s)
         {
-            using (var s = (DmoSession)Dmo.NewSession())
-                foreach (var word in (text ?? "").Split(new[] { ' ', ';' }, StringSplitOptions.RemoveEmptyEntries).Distinct())
-                    if (s.Scalar("SELECT 1 FROM Frameworks_MemoInput WHERE Kind = @p0 AND Text = @p1", kind, word) == null)
-                        s.Insert(new Frameworks_MemoInput { Kind = kind, Text = word });
+            if (!sRead.TryGetValue(dmo, out var texts))
+                return;
+            sRead.Remove(dmo);
+            foreach (var t in texts)
+                foreach (var word in (t.Value ?? "").Split(new[] { ' ', ';' }, StringSplitOptions.RemoveEmptyEntries).Distinct())
+                    if (s.Scalar("SELECT 1 FROM Frameworks_MemoInput WHERE Kind = @p0 AND Text = @p1", t.Key, word) == null)
+                        s.Insert(new Frameworks_MemoInput { Kind = t.Key, Text = word });
         }
     }
 

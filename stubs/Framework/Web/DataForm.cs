@@ -126,7 +126,7 @@ namespace FendaVan.WebControls2
                 if (b.Key is IDFInput input && !(b.Key is DFValueLabel) && p.CanWrite)
                     p.SetValue(dmo, Parse(input.DFValue, p.PropertyType));
                 if (b.Key is DFMemoInfo memo)
-                    MemoList.Remember(memo.DataKind, memo.Text);
+                    MemoList.Read(dmo, memo.DataKind, memo.Text);
             }
         }
 

@@ -45,6 +45,8 @@ namespace FendaVan.Web.Pages.WebControls
     {
         static readonly Regex Field = new Regex(@"<input\b[^>]*>|<textarea\b[^>]*>.*?</textarea>|<select\b[^>]*>.*?</select>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         static readonly Regex Name = new Regex(@"\sname\s*=\s*[""']?(cf\d+)[""']?", RegexOptions.IgnoreCase);
+        static readonly Regex Box = new Regex(@"^<input\b[^>]*\stype\s*=\s*[""']?(checkbox|radio)\b", RegexOptions.IgnoreCase);
+        static readonly Regex Checked = new Regex(@"\schecked(\s*=\s*(""[^""]*""|'[^']*'|[^\s>/]+))?(?=[\s/>])", RegexOptions.IgnoreCase);
 
         public string Text { get { return (string)ViewState["Text"] ?? ""; } set { ViewState["Text"] = value; } }
         public string ResultText { get { return (string)ViewState["Result"] ?? ""; } set { ViewState["Result"] = value; } }
@@ -70,6 +72,14 @@ namespace FendaVan.Web.Pages.WebControls
             {
                 var name = Name.Match(m.Value);
                 var v = name.Success ? post[UniqueID + "$" + name.Groups[1].Value] : null;
+                if (name.Success && Box.IsMatch(m.Value))
+                {
+                    // A check box or radio button is checked exactly when its value was posted.
+                    var box = Checked.Replace(m.Value, "");
+                    if (!(post.GetValues(UniqueID + "$" + name.Groups[1].Value) ?? new string[0]).Contains(Value(box)))
+                        return box;
+                    return box.Insert(box.EndsWith("/>") ? box.Length - 2 : box.Length - 1, " checked=\"checked\"");
+                }
                 if (v == null)
                     return m.Value;
                 values[m.Value] = v;
@@ -91,8 +101,14 @@ namespace FendaVan.Web.Pages.WebControls
                 return HttpUtility.HtmlDecode(Regex.Match(field, @"<textarea\b[^>]*>(.*?)</textarea>", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups[1].Value);
             if (field.StartsWith("<select", StringComparison.OrdinalIgnoreCase))
                 return HttpUtility.HtmlDecode(Regex.Match(field, @"<option\b[^>]*selected[^>]*>(.*?)</option>", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups[1].Value);
+            return Box.IsMatch(field) && !Checked.IsMatch(field) ? "" : Value(field);
+        }
+
+        /// <summary>The value attribute; a check box or radio button without one posts "on".</summary>
+        static string Value(string field)
+        {
             var v = Regex.Match(field, @"\svalue\s*=\s*(""([^""]*)""|'([^']*)'|([^\s>/]+))", RegexOptions.IgnoreCase);
-            return HttpUtility.HtmlDecode(v.Groups[2].Value + v.Groups[3].Value + v.Groups[4].Value);
+            return v.Success ? HttpUtility.HtmlDecode(v.Groups[2].Value + v.Groups[3].Value + v.Groups[4].Value) : Box.IsMatch(field) ? "on" : "";
         }
 
         public void RaisePostDataChangedEvent() { }

@@ -151,8 +151,9 @@ namespace FendaVan.Web.Pages
             AddQueryControls(vPanel);
             var buttons = vPanel.Add(new HLayoutPanel());
             buttons.Add(new TSButton("查询")).Click += (s, e) => Bind();
-            if (PageFactory.Exists(this, mDFInfo.Name + "Edit"))
-                buttons.Add(new HyperLink { Text = "新建", NavigateUrl = mDFInfo.Name + "Edit.aspx" });
+            var newPage = mDFInfo.Name + (PageFactory.Exists(this, mDFInfo.Name + "New") ? "New" : "Edit");
+            if (PageFactory.Exists(this, newPage))
+                buttons.Add(new HyperLink { Text = "新建", NavigateUrl = newPage + ".aspx" });
             mGrid = vPanel.Add(new DFBrowseGrid(BIFactory.Create<TBL>()) { Width = Unit.Percentage(100) });
             CreateDFBrowseGridColumns(mGrid);
         }
@@ -347,8 +348,12 @@ namespace FendaVan.Web.Pages
             mTitle.Title = Caption;
             var toolbar = new HLayoutPanel { CssClass = "toolbar" };
             form.Controls.Add(toolbar);
-            foreach (var a in CreateButtonGroup().Actions.Where(a => a.Enabled))
-                toolbar.Add(new TSButton(a.Text)).Click += (s, e) => a.Execute();
+            // Every action keeps its button, so a stale page posts the button it showed; it is shown and runs only while allowed.
+            foreach (var a in CreateButtonGroup().Actions)
+            {
+                var button = toolbar.Add(new TSButton(a.Text) { Visible = a.Enabled });
+                button.Click += (s, e) => { if (button.Visible) a.Execute(); };
+            }
             BuildBody(form);
         }
 
