@@ -67,32 +67,37 @@ namespace FendaVan.Web.Pages.WebControls
         {
             if (ReadOnly)
                 return false;
-            var values = new Dictionary<string, string>();
             Text = Field.Replace(Text, m =>
             {
                 var name = Name.Match(m.Value);
-                var v = name.Success ? post[UniqueID + "$" + name.Groups[1].Value] : null;
-                if (name.Success && Box.IsMatch(m.Value))
+                if (!name.Success)
+                    return m.Value;
+                var key = UniqueID + "$" + name.Groups[1].Value;
+                if (Box.IsMatch(m.Value))
                 {
                     // A check box or radio button is checked exactly when its value was posted.
                     var box = Checked.Replace(m.Value, "");
-                    if (!(post.GetValues(UniqueID + "$" + name.Groups[1].Value) ?? new string[0]).Contains(Value(box)))
-                        return box;
-                    return box.Insert(box.EndsWith("/>") ? box.Length - 2 : box.Length - 1, " checked=\"checked\"");
+                    return (post.GetValues(key) ?? new string[0]).Contains(Value(box)) ? WithAttribute(box, " checked=\"checked\"") : box;
                 }
+                var v = post[key];
                 if (v == null)
                     return m.Value;
-                values[m.Value] = v;
                 var enc = HttpUtility.HtmlAttributeEncode(v);
                 if (m.Value.StartsWith("<textarea", StringComparison.OrdinalIgnoreCase))
                     return Regex.Replace(m.Value, @"(<textarea\b[^>]*>).*?(</textarea>)", x => x.Groups[1].Value + HttpUtility.HtmlEncode(v) + x.Groups[2].Value, RegexOptions.IgnoreCase | RegexOptions.Singleline);
                 if (m.Value.StartsWith("<select", StringComparison.OrdinalIgnoreCase))
                     return Regex.Replace(Regex.Replace(m.Value, @"\sselected(=""selected"")?", ""), @"<option\b([^>]*value=[""']" + Regex.Escape(v) + "[\"'])", "<option selected$1", RegexOptions.IgnoreCase);
                 var noValue = Regex.Replace(m.Value, @"\svalue\s*=\s*(""[^""]*""|'[^']*'|[^\s>/]+)", "", RegexOptions.IgnoreCase);
-                return noValue.Insert(noValue.EndsWith("/>") ? noValue.Length - 2 : noValue.Length - 1, " value=\"" + enc + "\"");
+                return WithAttribute(noValue, " value=\"" + enc + "\"");
             });
             ResultText = Field.Replace(Text, m => Name.IsMatch(m.Value) ? "<span class='value'>" + HttpUtility.HtmlEncode(FieldValue(m.Value)) + "</span>" : m.Value);
             return false;
+        }
+
+        /// <summary>The tag with the attribute added before its closing "/>" or ">".</summary>
+        static string WithAttribute(string tag, string attribute)
+        {
+            return tag.Insert(tag.EndsWith("/>") ? tag.Length - 2 : tag.Length - 1, attribute);
         }
 
         static string FieldValue(string field)
