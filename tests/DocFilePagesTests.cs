@@ -89,11 +89,11 @@ namespace Tests
         public void ManageLinksTheFoldersTheUserMayOpen()
         {
             var open = NewFolder("manage-open");
-            var closed = NewFolder("manage-closed", open);
+            var closed = NewFolder("manage <i>closed</i>", open);
             Rights("user", open, 1);
             var tree = mSite.SignIn("user").Get("DocFile_/DocFileManage.aspx");
             Assert.Contains($"href=\"DocFileList.aspx?ID={open}\" target=\"DocFileList\"", tree.Html);
-            Assert.Contains("manage-closed", tree.Html);
+            Assert.Contains(">manage &lt;i&gt;closed&lt;/i&gt;<", tree.Html);
             Assert.DoesNotContain($"DocFileList.aspx?ID={closed}", tree.Html);
             Assert.Contains("name='DocFileList' src='/web/Empty.aspx'", tree.Html);
         }
@@ -178,7 +178,9 @@ namespace Tests
         public void RightsOfAGroupOrAUserAreSetForEachFolder()
         {
             var folder = NewFolder("set-rights");
+            NewFolder("set <i>mark</i>");
             var page = mAdmin.Get("DocFile_/SetUserDocFolderRole.aspx");
+            Assert.Contains("set &lt;i&gt;mark&lt;/i&gt;</td>", page.Html);
             Assert.Contains("location.href=&quot;SetUserDocFolderRole.aspx?Group=0&quot;", page.Html);
             Assert.Contains("location.href=&quot;SetUserDocFolderRole.aspx&quot;", mAdmin.Get("DocFile_/SetUserDocFolderRole.aspx?Group=0").Html);
             mSite.Sql($"INSERT INTO DocFolderRole_Group(ID, DocFolder_ID, Role, Group_ID) VALUES (0, {folder}, 4, 2)");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using Quasalia.Web.Pages.GsmModem;
 using Xunit;
@@ -83,8 +84,15 @@ namespace Tests
             Assert.Equal(new[] { new string('a', 70) }, Split(new string('a', 70)));
             var parts = Split(new string('b', 71));
             Assert.Equal(new[] { "(1/2)" + new string('b', 65), "(2/2)" + new string('b', 6) }, parts);
-            Assert.Equal(10, Split(new string('c', 650)).Count);
-            Assert.Equal("不支持拆分短信为10条以上", Assert.ThrowsAny<Exception>(() => Split(new string('c', 651))).InnerException.Message);
+            Assert.Equal(new[] { "(1/10)" + new string('c', 63), "(10/10)" + new string('c', 63) }, Split(new string('c', 630)).Where((p, i) => i % 9 == 0));
+            Assert.Equal("不支持拆分短信为10条以上", Assert.ThrowsAny<Exception>(() => Split(new string('c', 631))).InnerException.Message);
+        }
+
+        [Fact]
+        public void PortSettingsHaveTheLayoutOfTheNativeDcb()
+        {
+            var dcb = typeof(ReceivedSM).Assembly.GetType("Quasalia.Web.Pages.GsmModem.GsmModem+CommPort+DCB");
+            Assert.Equal((28, 18), (Marshal.SizeOf(dcb), (int)Marshal.OffsetOf(dcb, "ByteSize")));
         }
 
         const string Ucs2 = Center + "040D91683119325476F8000821806151120000084F60597D4E16754C";

@@ -93,6 +93,8 @@ namespace Tests
             Assert.Contains("an &lt;answer&gt;", answered.Html);
             Assert.Matches(@"回答人：<span[^>]*>user</span>回答时间：<span>[^<]+</span>", answered.Html);
             Assert.Matches(@"name=""" + answered.NameAfter("回答问题") + @"""[^>]*>\s*</textarea>", answered.Html);
+            page = mAdmin.Get("Question_/QuestionEdit.aspx?ID=" + id);
+            Assert.Contains("an &lt;answer&gt;", mAdmin.Post(page, "保存", (page.NameAfter("标题"), "")).Html);
 
             page = mAdmin.Get("Question_/QuestionEdit.aspx?ID=" + id);
             var delete = Regex.Match(page.Html, @"onclick=""return confirm\(&quot;确定要删除吗&quot;\);"" href=""javascript:__doPostBack\(&#39;([^&]+)&#39;").Groups[1].Value;

@@ -93,7 +93,9 @@ namespace Tests
         public void UserRightsAreSetInTheProfile()
         {
             var folder = NewFolder("sf-rights");
+            NewFolder("sf <i>mark</i>");
             var page = mAdmin.Get("Sheet_/SheetFolder_/SetUserSheetFolderRole.aspx");
+            Assert.Contains("sf &lt;i&gt;mark&lt;/i&gt;</td>", page.Html);
             Assert.Equal("请选择用户", mAdmin.Post(page, "保存").Alert);
             Rights("user", folder + ":16");
             page = mAdmin.Change(page, page.NameAfter("请选择用户"), "2");
@@ -119,12 +121,13 @@ namespace Tests
         public void ManageAndListFollowTheFolderRights()
         {
             var open = NewFolder("sm-open");
-            var closed = NewFolder("sm-closed", open);
+            var closed = NewFolder("sm <i>closed</i>", open);
             Rights("user", open + ":1");
             var user = mSite.SignIn("user");
             var tree = user.Get("Sheet_/SheetBill_/SheetBillManage.aspx");
             Assert.Contains($"href=\"SheetBillList.aspx?ID={open}\" target=\"SheetBillList\"", tree.Html);
             Assert.DoesNotContain($"SheetBillList.aspx?ID={closed}", tree.Html);
+            Assert.Contains(">sm &lt;i&gt;closed&lt;/i&gt;<", tree.Html);
             Assert.Contains("您没有权限访问此电子表单目录", user.Get("Sheet_/SheetBill_/SheetBillList.aspx?ID=" + closed).Text);
 
             Rights("admin", open + ":511");

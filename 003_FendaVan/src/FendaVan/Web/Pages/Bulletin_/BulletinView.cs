@@ -58,7 +58,7 @@ namespace FendaVan.Web.Pages.Bulletin_
 			Page.ClientScript.RegisterStartupScript(this.GetType(), "startup", @"<script language='javascript'>
 			iframeContent.document.open();
 			iframeContent.document.write(document.all.hiddenContent.value);
-      iframeContent.close();
+      iframeContent.document.close();
 function resize()
 {
 document.getElementById('iframeContent').style.height=iframeContent.document.body.scrollHeight;

@@ -54,7 +54,7 @@ namespace FendaVan.Web.Pages.DocFile_
                 if (folder.ParentID == nodeID)
                 {
                     TreeNode node = new TreeNode();
-                    node.Text = folder.Name;
+                    node.Text = System.Web.HttpUtility.HtmlEncode(folder.Name);
                     // Folders the user cannot open still appear so their children stay reachable;
                     // they only lose the link and expand on click instead.
                     if (docFolderBL.GetRole(folder.ID, CurrentUser.ID).CanAccess)
@@ -159,7 +159,7 @@ namespace FendaVan.Web.Pages.DocFile_
             String strFrame = @"<iframe marginWidth='0' marginHeight='0' frameBorder='0' width='640' scrolling='auto' height='480' name='DocFileList' src='{ApplicationPath}/Empty.aspx'></iframe>";
             // Prefixes the application root so the empty page resolves when the site runs under a
             // virtual directory.
-            strFrame = strFrame.Replace("{ApplicationPath}", Request.ApplicationPath);
+            strFrame = strFrame.Replace("{ApplicationPath}", Request.ApplicationPath.TrimEnd('/'));
             vPanel.Add(new LiteralControl(strFrame));
         }
     }

@@ -158,7 +158,7 @@ namespace FendaVan.Web.Pages.DocFile_
                 cb3.Text = "删除";
                 td.Controls.Add(cb3);
 
-                td.Controls.Add(new LiteralControl(TreeUtil.GetTreePrefix(folder.Depth) + folder.Name));
+                td.Controls.Add(new LiteralControl(TreeUtil.GetTreePrefix(folder.Depth) + HttpUtility.HtmlEncode(folder.Name)));
             }
         }
 

@@ -236,7 +236,8 @@ namespace Quasalia.Web.Pages.GsmModem
             }
             int length = content.Length;
             // Each part carries at most 65 characters plus a "(i/n)" prefix of 5 characters, which
-            // stays within 70 while n is 9 or less.
+            // stays within 70 while n is 9 or less; ten parts take 63 characters each, since
+            // "(10/10)" has 7.
             int maxLength = 60 + 5;
             // Ceiling division; for example 150 characters give 150/65 = 2, and since 130 < 150
             // this becomes 3 parts of 65, 65 and 20.
@@ -245,7 +246,12 @@ namespace Quasalia.Web.Pages.GsmModem
             {
                 count++;
             }
-            // The limit is 10 parts, so content longer than 650 characters is rejected before
+            if (count >= 10)
+            {
+                maxLength = 63;
+                count = (length + maxLength - 1) / maxLength;
+            }
+            // The limit is 10 parts, so content longer than 630 characters is rejected before
             // anything is sent.
             if (count > 10)
             {
@@ -569,20 +575,6 @@ namespace Quasalia.Web.Pages.GsmModem
             {
                 public int DCBlength;
                 public int BaudRate;
-                public int fBinary;
-                public int fParity;
-                public int fOutxCtsFlow;
-                public int fOutxDsrFlow;
-                public int fDtrControl;
-                public int fDsrSensitivity;
-                public int fTXContinueOnXoff;
-                public int fOutX;
-                public int fInX;
-                public int fErrorChar;
-                public int fNull;
-                public int fRtsControl;
-                public int fAbortOnError;
-                public int fDummy2;
                 public uint flags;
                 public ushort wReserved;
                 public ushort XonLim;
@@ -744,6 +736,7 @@ namespace Quasalia.Web.Pages.GsmModem
                 //设置串口参数
                 if (!(SetCommState(hComm, ref dcb)))
                 {
+                    CloseHandle(hComm);
                     throw new ApplicationException("非法操作，不能打开串口！");
                 }
                 Opened = true;

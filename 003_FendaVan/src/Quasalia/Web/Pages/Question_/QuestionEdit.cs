@@ -269,7 +269,7 @@ namespace Quasalia.Web.Pages.Question_
                 // The fixed width with overflow:auto makes long answer text scroll inside the row
                 // instead of widening the page.
                 container.Controls.Add(new LiteralControl(@"<div style='width:1230px;overflow:auto'>"));
-                LiteralControl textLabel = new LiteralControl();
+                Literal textLabel = new Literal();
                 container.Controls.Add(textLabel);
                 container.Controls.Add(new LiteralControl("</div>"));
                 container.Controls.Add(new LiteralControl("<div><div style='float:right'>"));
@@ -298,8 +298,8 @@ namespace Quasalia.Web.Pages.Question_
                     deleteButton.CommandArgument = answer.ID.ToString();
                     createUserLabel.Text = answer.CreateUser_Name;
                     createTimeLabel.Text = answer.CreateDate.ToString();
-                    // LiteralControl writes its text as is, so the plain answer text is converted
-                    // to HTML first.
+                    // The Literal writes its text as is and keeps it in view state, so the plain
+                    // answer text is converted to HTML first.
                     textLabel.Text = AspUtil.FormatPlainTextAsHtml(answer.Text);
                 };
             }

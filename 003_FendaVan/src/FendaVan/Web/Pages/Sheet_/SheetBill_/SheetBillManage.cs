@@ -38,7 +38,7 @@ namespace FendaVan.Web.Pages.Sheet_.SheetBill_
                 if (folder.ParentID == nodeID)
                 {
                     TreeNode node = new TreeNode();
-                    node.Text = folder.Name;
+                    node.Text = System.Web.HttpUtility.HtmlEncode(folder.Name);
                     if (sheetFolderBL.GetRole(folder.ID).CanAccess)
                     {
                         node.NavigateUrl = "SheetBillList.aspx?ID=" + folder.ID.ToString();
@@ -75,7 +75,7 @@ namespace FendaVan.Web.Pages.Sheet_.SheetBill_
         private void CreateCenter(VLayoutPanel vPanel)
         {
             string sTag = "<iframe marginWidth='0' marginHeight='0' frameBorder='0' width='640' scrolling='no' height='480' name='SheetBillList' src='{ApplicationPath}/Empty.aspx'></iframe>";
-            sTag = sTag.Replace("{ApplicationPath}", base.Request.ApplicationPath);
+            sTag = sTag.Replace("{ApplicationPath}", base.Request.ApplicationPath.TrimEnd('/'));
             vPanel.Add(new LiteralControl(sTag));
         }
 

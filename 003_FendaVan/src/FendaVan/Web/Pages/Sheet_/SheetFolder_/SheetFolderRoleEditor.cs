@@ -216,7 +216,7 @@ namespace FendaVan.Web.Pages.Sheet_.SheetFolder_
                 cbQuery.Text = "查询";
                 cell.Controls.Add(cbQuery);
 
-                cell.Controls.Add(new LiteralControl(TreeUtil.GetTreePrefix(folder.Depth) + folder.Name));
+                cell.Controls.Add(new LiteralControl(TreeUtil.GetTreePrefix(folder.Depth) + System.Web.HttpUtility.HtmlEncode(folder.Name)));
             }
         }
     }
