@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -58,15 +59,25 @@ namespace Tests
 
             mAdmin.Post(mAdmin.Get("WebLog_/WebLogCategoryEdit.aspx"), "保存", (mAdmin.Get("WebLog_/WebLogCategoryEdit.aspx").NameAfter("名称"), "upload"));
             var category = mSite.Sql("SELECT ID FROM WebLogCategory WHERE Name = 'upload'").ToString();
-            var file = Path.GetTempFileName();
-            File.WriteAllLines(file, new[] { "#Fields: date time cs-method cs-uri-stem sc-status sc-bytes", "2026-12-01 08:00:00 GET /a 200 10", "2026-12-01 08:00:01 GET /b 404 -" });
-            page = mAdmin.Get("WebLog_/WebLogUpload.aspx");
-            var ok = mAdmin.Post(page, "导入", (page.NameAfter("分类"), category), (page.NameAfter("服务器本地文件"), file));
-            Assert.Equal("ok", ok.Alert);
+            var files = new[] { Path.GetTempFileName(), Path.GetTempFileName() };
+            string Import(string file, params string[] lines)
+            {
+                File.WriteAllLines(file, new[] { "#Fields: date time cs-method cs-uri-stem sc-status sc-bytes" }.Concat(lines));
+                for (int i = 0; ; i++, Thread.Sleep(100))
+                {
+                    page = mAdmin.Get("WebLog_/WebLogUpload.aspx");
+                    var alert = mAdmin.Post(page, "导入", (page.NameAfter("分类"), category), (page.NameAfter("服务器本地文件"), file)).Alert;
+                    if (alert != "任务“Web日志导入”已在队列中" || i == 100)
+                        return alert;
+                }
+            }
+            // A file that fails on its second line leaves none of its rows for the next import.
+            Assert.Equal("ok", Import(files[0], "2026-12-01 07:00:00 GET /bad 200 10", "2026-12-01 07:00:01 GET"));
+            Assert.Equal("ok", Import(files[1], "2026-12-01 08:00:00 GET /a 200 10", "2026-12-01 08:00:01 GET /b 404 -"));
             for (int i = 0; i < 100 && (long)mSite.Sql("SELECT COUNT(*) FROM WebLog") < 2; i++)
                 Thread.Sleep(100);
             Assert.Equal("/a,/b", mSite.Sql("SELECT group_concat(URIStem) FROM WebLog WHERE WebLogCategory_ID = " + category));
-            File.Delete(file);
+            Array.ForEach(files, File.Delete);
         }
     }
 }

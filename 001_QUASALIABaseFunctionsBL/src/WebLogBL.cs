@@ -37,7 +37,17 @@ namespace QUASALIA.BaseFunctions.BL
             //解析信息
             String[] ss = line.Split(new char[]{' '}, StringSplitOptions.RemoveEmptyEntries);
             WebLog wl = new WebLog();
-            WebLog.SetValue(wl, mFields, ss);
+            try
+            {
+                WebLog.SetValue(wl, mFields, ss);
+            }
+            catch
+            {
+                // A line that cannot be parsed ends the import: its unsaved rows are dropped, so a
+                // later import does not save them.
+                tmpList.Clear();
+                throw;
+            }
             tmpList.Add(wl);
         }
 
