@@ -236,20 +236,15 @@ namespace Quasalia.Web.Pages.GsmModem
             }
             int length = content.Length;
             // Each part carries at most 65 characters plus a "(i/n)" prefix of 5 characters, which
-            // stays within 70 while n is 9 or less; ten parts take 63 characters each, since
-            // "(10/10)" has 7.
-            int maxLength = 60 + 5;
+            // stays within 70 while n is 9 or less; beyond nine parts of 65 each part takes 63
+            // characters, since "(10/10)" has 7.
+            int maxLength = length > 9 * 65 ? 63 : 60 + 5;
             // Ceiling division; for example 150 characters give 150/65 = 2, and since 130 < 150
             // this becomes 3 parts of 65, 65 and 20.
             int count = length / maxLength;
             if (count * maxLength < length)
             {
                 count++;
-            }
-            if (count >= 10)
-            {
-                maxLength = 63;
-                count = (length + maxLength - 1) / maxLength;
             }
             // The limit is 10 parts, so content longer than 630 characters is rejected before
             // anything is sent.
