@@ -301,9 +301,9 @@ namespace QUASALIA.BaseFunctions.BO
         /// <summary>
         /// 为日志实体赋值
         /// </summary>
-        /// <param name="fileds">日志分的字段名</param>
+        /// <param name="fields">日志分的字段名</param>
         /// <param name="values">日志分的值</param>
-        public static void SetValue(WebLog log, string[] fileds, string[] values)
+        public static void SetValue(WebLog log, string[] fields, string[] values)
         {
             // Lazy initialization assigns setMethods before filling it. The first call must finish
             // before any concurrent SetValue call.
@@ -311,13 +311,13 @@ namespace QUASALIA.BaseFunctions.BO
             {
                 InitSetMethods();
             }
-            // fileds and values are paired by index. values must be at least as long as fileds,
+            // fields and values are paired by index. values must be at least as long as fields,
             // and any extra values are ignored.
-            for (int i = 0; i < fileds.Length; i++)
+            for (int i = 0; i < fields.Length; i++)
             {
                 // A header field with no mapped setter throws KeyNotFoundException and aborts the
                 // remaining fields for this entry.
-                setMethods[fileds[i]](log, fileds[i], values[i]);
+                setMethods[fields[i]](log, fields[i], values[i]);
             }
         }
 

@@ -151,7 +151,7 @@ namespace FendaVan.Web.Pages.DocFile_
             gridEditor.AllowDeletionFunc = () => CanSave;
             gridEditor.CanDeleteFunc = (e) => CanSave;
             // The name column stays read-only for the same reason as Group_Name.
-            gridEditor.IsEditableFunc = (field, group) => CanSave && field.Name != "User_Name";
+            gridEditor.IsEditableFunc = (field, user) => CanSave && field.Name != "User_Name";
             gridUser = new DFEditGrid(gridEditor);
             gridUser.DFGridSetEnabled = false;
             vPanel.Add(gridUser, new VLayoutOption(HorizontalAlign.Left));

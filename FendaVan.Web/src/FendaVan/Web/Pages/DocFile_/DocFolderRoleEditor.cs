@@ -130,7 +130,7 @@ namespace FendaVan.Web.Pages.DocFile_
             }
             else
             {
-                folders = ViewState["Data"] as IList; ;
+                folders = ViewState["Data"] as IList;
             }
 
             foreach (DocFolder folder in folders)

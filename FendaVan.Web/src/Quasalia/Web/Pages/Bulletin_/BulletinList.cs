@@ -33,8 +33,7 @@ namespace Quasalia.Web.Pages.Bulletin_
         protected override void AddQueryControls(FendaVan.WebControls2.VLayoutPanel vPanel)
         {
             #region //控件初始化
-            int j;
-            j = 0;
+            int j = 0;
 
             #region //加入的控件
             TableLayoutPanel table = new TableLayoutPanel(2, 6);

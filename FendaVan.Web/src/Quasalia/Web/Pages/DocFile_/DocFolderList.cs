@@ -21,7 +21,7 @@ namespace Quasalia.Web.Pages.DocFile_
             {
                 // Depth is selected as an extra column in GetQueryDom; without it this row lookup
                 // fails. The prefix width follows the depth so names indent like a tree.
-                e.Result = FendaVan.WPFFrameworks.Utils.TreeUtil.GetTreePrefix(new int?(Convert.ToInt32(e.Row["Depth"]))) + e.Row["Name"];
+                e.Result = FendaVan.WPFFrameworks.Utils.TreeUtil.GetTreePrefix(Convert.ToInt32(e.Row["Depth"])) + e.Row["Name"];
             }));
 
             base.CreateDFBrowseGridColumns(grid);

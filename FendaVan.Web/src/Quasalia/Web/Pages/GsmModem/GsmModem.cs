@@ -20,7 +20,7 @@ namespace Quasalia.Web.Pages.GsmModem
         internal static readonly object mDeviceLocker = new object();
         static GsmModem mCurrent = new GsmModem();
         CommPort ss_port;
-        PDUdecoding pdu = new PDUdecoding();
+        PDUencoding pdu = new PDUencoding();
 
         GsmModem()
         {
@@ -285,9 +285,9 @@ namespace Quasalia.Web.Pages.GsmModem
                 ConnectModem();
                 // Parts are sent one after another over one connection. If a part fails, the
                 // earlier parts have already been sent.
-                foreach (string resident in SplitMessageContent(content))
+                foreach (string part in SplitMessageContent(content))
                 {
-                    SendPart(mobileNumber, resident);
+                    SendPart(mobileNumber, part);
                 }
             }
             finally
@@ -307,8 +307,8 @@ namespace Quasalia.Web.Pages.GsmModem
             // started.
             TestATCommand();
 
-            string sms_str = pdu.smsDecodedsms(CenterNumber, mobileNumber, content);
-            // The AT+CMGS length is the TPDU byte count without the SMSC field, and smsDecodedsms
+            string sms_str = pdu.smsEncodedsms(CenterNumber, mobileNumber, content);
+            // The AT+CMGS length is the TPDU byte count without the SMSC field, and smsEncodedsms
             // computes it into nLength.
             byte[] command = Encoding.ASCII.GetBytes(String.Format("AT+CMGS={0}\r", pdu.nLength));
             ss_port.Write(command);
@@ -447,7 +447,7 @@ namespace Quasalia.Web.Pages.GsmModem
             }
         }
 
-        class PDUdecoding
+        class PDUencoding
         {
             public string nLength;
 
@@ -477,7 +477,7 @@ namespace Quasalia.Web.Pages.GsmModem
             /// </summary>
             /// <param name="srvCenterNumber">短信中心号码</param>
             /// <returns></returns>
-            public static string smsDecodedCenterNumber(string srvCenterNumber)  //SMSc（短消息中心）号码PDU编码
+            public static string smsEncodedCenterNumber(string srvCenterNumber)  //SMSc（短消息中心）号码PDU编码
 
             {
                 string strCenterNumber = null;
@@ -510,7 +510,7 @@ namespace Quasalia.Web.Pages.GsmModem
             /// </summary>
             /// <param name="srvNumber">手机号码</param>
             /// <returns></returns>
-            public static string smsDecodedNumber(string srvNumber) //短信号码编码
+            public static string smsEncodedNumber(string srvNumber) //短信号码编码
 
             {
                 string strNumber = null;
@@ -543,16 +543,16 @@ namespace Quasalia.Web.Pages.GsmModem
             /// <param name="strNumber">手机号码</param>
             /// <param name="strSMScontent">短信内容</param>
             /// <returns></returns>
-            public string smsDecodedsms(string strCenterNumber, string strNumber, string strSMScontent)
+            public string smsEncodedsms(string strCenterNumber, string strNumber, string strSMScontent)
             {
                 // The layout is SMSC, then 11 (SMS-SUBMIT with validity period), 00 (message
                 // reference), 0D (13 digits), 91, the number, 00 (PID), 08 (UCS2), 00 (validity)
                 // and the user data. The fixed 0D assumes 13 digits, as with 86 plus 11 digits.
                 string strSMS = String.Format("{0}11000D91{1}000800{2}",
-                    smsDecodedCenterNumber(strCenterNumber), smsDecodedNumber(strNumber), smsPDUEncoded(strSMScontent));
+                    smsEncodedCenterNumber(strCenterNumber), smsEncodedNumber(strNumber), smsPDUEncoded(strSMScontent));
                 // The byte count excludes the SMSC field; for example 60 hex characters of TPDU
                 // give "30".
-                nLength = String.Format("{0:D2}", (strSMS.Length - smsDecodedCenterNumber(strCenterNumber).Length) / 2);
+                nLength = String.Format("{0:D2}", (strSMS.Length - smsEncodedCenterNumber(strCenterNumber).Length) / 2);
 
                 return strSMS;
             }
@@ -674,7 +674,7 @@ namespace Quasalia.Web.Pages.GsmModem
             public bool Opened;	            //串口打开状态
 
             //私有变量
-            int hComm = -1;			        //串口句柄
+            int hComm = INVALID_HANDLE_VALUE;			        //串口句柄
 
             #region 常量组
             const uint GENERIC_READ = 0x80000000;
@@ -744,7 +744,7 @@ namespace Quasalia.Web.Pages.GsmModem
             {
                 // The handle is never reset to -1 here; callers drop the CommPort after closing
                 // it.
-                if (hComm != -1)
+                if (hComm != INVALID_HANDLE_VALUE)
                 {
                     CloseHandle(hComm);
                 }
@@ -759,7 +759,7 @@ namespace Quasalia.Web.Pages.GsmModem
             {
                 byte[] ReadBytes = new byte[NumBytes];
 
-                if (hComm != -1)
+                if (hComm != INVALID_HANDLE_VALUE)
                 {
                     OVERLAPPED ovlCommPort = new OVERLAPPED();
                     int BytesReads = 0;
@@ -783,7 +783,7 @@ namespace Quasalia.Web.Pages.GsmModem
             /// <param name="WriteBytes">待写入的字节数组缓冲区	</param>
             public void Write(byte[] WriteBytes)
             {
-                if (hComm != -1)
+                if (hComm != INVALID_HANDLE_VALUE)
                 {
                     OVERLAPPED ovlCommPort = new OVERLAPPED();
                     int BytesSent = 0;

@@ -10,7 +10,7 @@ namespace Quasalia.Web.Pages.GsmModem
 
         public void Clear(string foreignID)
         {
-            if (!System.Threading.Monitor.TryEnter(global::Quasalia.Web.Pages.GsmModem.GsmModem.mDeviceLocker))
+            if (!System.Threading.Monitor.TryEnter(GsmModem.mDeviceLocker))
             {
                 throw new Exception("清除已接收短信时,短信猫正在使用中");
             }
@@ -20,7 +20,7 @@ namespace Quasalia.Web.Pages.GsmModem
             }
             finally
             {
-                System.Threading.Monitor.Exit(global::Quasalia.Web.Pages.GsmModem.GsmModem.mDeviceLocker);
+                System.Threading.Monitor.Exit(GsmModem.mDeviceLocker);
             }
         }
 
@@ -36,15 +36,15 @@ namespace Quasalia.Web.Pages.GsmModem
                 List<ExternalMessage> r = new List<ExternalMessage>();
                 foreach (ReceivedSM rs in received) 
                 {
-                    ExternalMessage new2 = new ExternalMessage();
-                    r.Add(new2);
+                    ExternalMessage message = new ExternalMessage();
+                    r.Add(message);
 
-                    new2.Type = NameValueTemplate.ExternalMessageType.收到短信;
-                    new2.Sender = rs.SenderNumber;
-                    new2.Content = rs.Content;
-                    new2.SendTime = rs.Time;
-                    new2.Status = NameValueTemplate.ExternalMessageStatus.发送成功;
-                    new2.ForeignID = rs.Place.ToString();
+                    message.Type = NameValueTemplate.ExternalMessageType.收到短信;
+                    message.Sender = rs.SenderNumber;
+                    message.Content = rs.Content;
+                    message.SendTime = rs.Time;
+                    message.Status = NameValueTemplate.ExternalMessageStatus.发送成功;
+                    message.ForeignID = rs.Place.ToString();
                 }
                 return r;
             }

@@ -17,7 +17,7 @@ namespace Quasalia.Web.Pages.GsmModem
         {
 
             //如果短信猫没有被使用，并且已设定发送端口，则执行发送操作
-            if (!Monitor.TryEnter(global::Quasalia.Web.Pages.GsmModem.GsmModem.mDeviceLocker))
+            if (!Monitor.TryEnter(GsmModem.mDeviceLocker))
             {
                 throw new Exception("发送短信时短信猫正在使用中");
             }
@@ -27,13 +27,13 @@ namespace Quasalia.Web.Pages.GsmModem
                 {
                     if (!string.IsNullOrEmpty(PortNumber))
                     {
-                        global::Quasalia.Web.Pages.GsmModem.GsmModem.Init(PortNumber);
+                        GsmModem.Init(PortNumber);
                     }
-                    global::Quasalia.Web.Pages.GsmModem.GsmModem.Send(message.Receiver, message.Content);
+                    GsmModem.Send(message.Receiver, message.Content);
                 }
                 finally
                 {
-                    Monitor.Exit(global::Quasalia.Web.Pages.GsmModem.GsmModem.mDeviceLocker);
+                    Monitor.Exit(GsmModem.mDeviceLocker);
                 }
             }
         }

@@ -48,24 +48,24 @@ namespace Quasalia.Web.Pages.Question_
             vPanel.Add(table);
             int rowIndex = 0;
             // Label width passed to every DFLabel in the query table.
-            int mSpan = 4;
+            int labelSpan = 4;
             table.Add(0, 1, rowIndex, rowIndex + 1, 
-                new DFLabel(mDFInfo.Fields["ID"], mSpan));
+                new DFLabel(mDFInfo.Fields["ID"], labelSpan));
             table.Add(1, 2, rowIndex, ++rowIndex,
                 mQueryContainer.Add(QueryCreator.DFTextBox(mDFInfo.Fields["ID"]), "ID"));
 
             
 
             table.Add(0, 1, rowIndex, rowIndex + 1,
-                new DFLabel(mDFInfo.Fields["Resolved"], mSpan));
+                new DFLabel(mDFInfo.Fields["Resolved"], labelSpan));
             table.Add(1, 2, rowIndex, ++rowIndex,
                 mQueryContainer.Add(QueryCreator.DFBoolComboBox(mDFInfo.Fields["Resolved"], "是", "否"), "Resolved"));
             table.Add(0, 1, rowIndex, rowIndex + 1,
-                new DFLabel(mDFInfo.Fields["IsLocked"], mSpan));
+                new DFLabel(mDFInfo.Fields["IsLocked"], labelSpan));
             table.Add(1, 2, rowIndex, ++rowIndex,
                 mQueryContainer.Add(QueryCreator.DFBoolComboBox(mDFInfo.Fields["IsLocked"], "是", "否"), "IsLocked"));
             table.Add(0, 1, rowIndex, rowIndex + 1,
-                new DFLabel(mDFInfo.Fields["Subject"], mSpan));
+                new DFLabel(mDFInfo.Fields["Subject"], labelSpan));
             table.Add(1, 2, rowIndex, ++rowIndex,
                 mQueryContainer.Add(QueryCreator.DFTextBox(mDFInfo.Fields["Subject"]), "Subject"));
             // Keywords, answer and all-text inputs are kept outside mQueryContainer because they
@@ -74,10 +74,10 @@ namespace Quasalia.Web.Pages.Question_
             keywordsInput.Width = Unit.Pixel(130);
             keywordsInput.DataKind = "问答关键字";
             table.Add(0, 1, rowIndex, rowIndex + 1,
-                new DFLabel(mDFInfo.Fields["Keywords"], mSpan));
+                new DFLabel(mDFInfo.Fields["Keywords"], labelSpan));
             table.Add(1, 2, rowIndex, ++rowIndex, keywordsInput);
             table.Add(0, 1, rowIndex, rowIndex + 1,
-                new DFLabel(mDFInfo.Fields["Text"], mSpan));
+                new DFLabel(mDFInfo.Fields["Text"], labelSpan));
             table.Add(1, 2, rowIndex, ++rowIndex,
                 mQueryContainer.Add(QueryCreator.DFTextBox(mDFInfo.Fields["Text"]), "Text"));
             table.Add(0, 1, rowIndex, rowIndex + 1, new Label()).Text = @"回&nbsp;&nbsp;&nbsp;&nbsp;答:";

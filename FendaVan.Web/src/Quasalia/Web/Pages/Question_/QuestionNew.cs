@@ -29,7 +29,7 @@ namespace Quasalia.Web.Pages.Question_
             }
             TableLayoutPanel tablePanel = new TableLayoutPanel(2, 10);
             form.Controls.Add(tablePanel);
-            int rowIndex = 0; ;
+            int rowIndex = 0;
             tablePanel.Add(0, 1, rowIndex, rowIndex + 1, new LiteralControl("问题:"));
             // Each row puts its label at rowIndex and its input at the same row, then advances.
             // Subject goes in row 0, keywords in row 1, description in row 2 and the submit button

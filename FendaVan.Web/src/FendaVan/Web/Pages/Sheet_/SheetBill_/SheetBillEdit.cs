@@ -152,10 +152,10 @@ namespace FendaVan.Web.Pages.Sheet_.SheetBill_
                 {
                     return;
                 }
-                var bind = Forks.EnterpriseServices.Calc.Sheet.FromTemplate(this.Dmo.TemplateText);
+                var sheet = Forks.EnterpriseServices.Calc.Sheet.FromTemplate(this.Dmo.TemplateText);
                 var sr = new StringReader(this.Dmo.Result);
-                bind.RestoreValues(sr);
-                this.viewer.Sheet = bind;
+                sheet.RestoreValues(sr);
+                this.viewer.Sheet = sheet;
                 this.viewer.DataBind();
             }
         }

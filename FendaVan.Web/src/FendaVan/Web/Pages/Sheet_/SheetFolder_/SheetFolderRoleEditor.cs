@@ -139,80 +139,68 @@ namespace FendaVan.Web.Pages.Sheet_.SheetFolder_
         private void CreateTree()
         {
             EnsureChildControls();
-            IList dt;
+            IList folders;
             if (!Page.IsPostBack)
             {
-                var dom = new DmoQuery(typeof(SheetFolder));
-                TreeUtil.AddTreeOrderBy(dom.OrderBy);
+                var query = new DmoQuery(typeof(SheetFolder));
+                TreeUtil.AddTreeOrderBy(query.OrderBy);
                 using (var session = Dmo.NewSession())
                 {
-                    dt = session.ExecuteList(dom);
+                    folders = session.ExecuteList(query);
                 }
-                ViewState["Data"] = dt;
+                ViewState["Data"] = folders;
             }
             else
             {
-                dt = ViewState["Data"] as IList;
+                folders = ViewState["Data"] as IList;
             }
 
-            foreach (SheetFolder folder in dt)
+            foreach (SheetFolder folder in folders)
             {
-                HtmlTableRow row;
-                row = new HtmlTableRow();
+                HtmlTableRow row = new HtmlTableRow();
                 row.EnableViewState = true;
-                HtmlTableCell cell;
-                cell = new HtmlTableCell();
+                HtmlTableCell cell = new HtmlTableCell();
                 cell.EnableViewState = true;
                 row.Cells.Add(cell);
                 table.Rows.Add(row);
 
-                HtmlInputHidden hidden;
-                hidden = new HtmlInputHidden();
+                HtmlInputHidden hidden = new HtmlInputHidden();
                 hidden.Value = folder.ID.ToString();
                 cell.Controls.Add(hidden);
 
-                CheckBox cbAccess;
-                cbAccess = new CheckBox();
+                CheckBox cbAccess = new CheckBox();
                 cbAccess.Text = "访问";
                 cell.Controls.Add(cbAccess);
 
-                CheckBox cbNew;
-                cbNew = new CheckBox();
+                CheckBox cbNew = new CheckBox();
                 cbNew.Text = "新建";
                 cell.Controls.Add(cbNew);
 
-                CheckBox cbEdit;
-                cbEdit = new CheckBox();
+                CheckBox cbEdit = new CheckBox();
                 cbEdit.Text = "编辑";
                 cell.Controls.Add(cbEdit);
 
-                CheckBox cbDelete;
-                cbDelete = new CheckBox();
+                CheckBox cbDelete = new CheckBox();
                 cbDelete.Text = "删除";
                 cell.Controls.Add(cbDelete);
 
-                CheckBox cbCheck;
-                cbCheck = new CheckBox();
+                CheckBox cbCheck = new CheckBox();
                 cbCheck.Text = "审核";
                 cell.Controls.Add(cbCheck);
 
-                CheckBox cbUncheck;
-                cbUncheck = new CheckBox();
+                CheckBox cbUncheck = new CheckBox();
                 cbUncheck.Text = "撤销";
                 cell.Controls.Add(cbUncheck);
 
-                CheckBox cbLock;
-                cbLock = new CheckBox();
+                CheckBox cbLock = new CheckBox();
                 cbLock.Text = "锁定";
                 cell.Controls.Add(cbLock);
 
-                CheckBox cbUnlock;
-                cbUnlock = new CheckBox();
+                CheckBox cbUnlock = new CheckBox();
                 cbUnlock.Text = "解锁";
                 cell.Controls.Add(cbUnlock);
 
-                CheckBox cbQuery;
-                cbQuery = new CheckBox();
+                CheckBox cbQuery = new CheckBox();
                 cbQuery.Text = "查询";
                 cell.Controls.Add(cbQuery);
 
